@@ -1,0 +1,25 @@
+using UnityEngine;
+using UnityEngine.EventSystems;
+
+public class DragableObject : MonoBehaviour, IDragHandler, IPointerDownHandler, IPointerUpHandler {
+	
+	public void OnDrag (PointerEventData eventData)
+	{
+		// Only y follows the pointer, taken from Input.mousePosition in screen pixels; x and z
+		// keep their local values.
+		Vector3 screenPosition = transform.localPosition;
+		screenPosition.y = Input.mousePosition.y;
+		transform.localPosition = screenPosition;
+	}
+
+	public void OnPointerDown(PointerEventData eventData)
+	{
+		// Shrinks to 95% while pressed; release restores full scale.
+		transform.localScale = new Vector3(0.95f,0.95f, 0.95f);
+	}
+
+	public void OnPointerUp(PointerEventData eventData)
+	{
+		transform.localScale = new Vector3(1,1,1);
+	}
+}
