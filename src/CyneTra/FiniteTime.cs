@@ -95,7 +95,7 @@ namespace CyneTra
             }
         }
         
-        public virtual void Start(float limitTime, float runTime, bool isPause)
+        public virtual void Start(float limitTime, float runTime = 0, bool isPause = false)
         {
             m_limitTime = limitTime;
             // A runTime larger than the limit is clamped, so starting past the end reports ended

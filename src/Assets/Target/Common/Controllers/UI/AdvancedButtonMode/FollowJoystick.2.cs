@@ -4,87 +4,11 @@ using UnityEngine.EventSystems;
 namespace Assets.Target.Common.Controllers.UI.AdvancedButtonMode
 {
 	/// <summary>
-	/// Joystick whose base jumps to the touch point on press and is then pulled along, so the
-	/// finger never sits farther than RangeRadius from it.
+	/// The drag of FollowJoystick: the base is pulled along, so the finger never sits farther than
+	/// RangeRadius from it.
 	/// </summary>
-	public class FollowJoystick : ModeBase
+	public partial class FollowJoystick
     {
-        public Vector2 OrginalUiPosition;
-        public RectTransform BgEnableRT;
-        public RectTransform BgPointRT;
-        public RectTransform DragInsideRT;
-        public RectTransform DragOutsideRT;
-
-        private Vector2 mPointerDownUiPosition;
-
-        /// <summary>
-        /// Setting this always puts every image back at OrginalUiPosition. The inside handle shows
-        /// only when enabled; the press marker and outside handle are hidden.
-        /// </summary>
-        public override bool IsEnable
-        {
-            get { return mIsEnable; }
-            set
-            {
-                mIsEnable = value;
-                BgEnableRT.anchoredPosition = OrginalUiPosition;
-                DragInsideRT.gameObject.SetActive(mIsEnable);
-                DragInsideRT.anchoredPosition = OrginalUiPosition;
-                BgPointRT.gameObject.SetActive(false);
-                BgPointRT.anchoredPosition = OrginalUiPosition;
-                DragOutsideRT.gameObject.SetActive(false);
-                DragOutsideRT.anchoredPosition = OrginalUiPosition;
-            }
-        }
-
-        /// <summary>
-        /// All four RectTransforms are required; if any is null this logs and leaves the current
-        /// state untouched.
-        /// </summary>
-        public override void Reset()
-        {
-            if (null == BgEnableRT || null == BgPointRT || null == DragInsideRT || null == DragOutsideRT)
-            {
-                Debug.LogError("FollowJoystick 模式下背景，中心圆的图都不能为空");
-                return;
-            }
-
-            IsEnable = true;
-        }
-
-        public override void OnPointerDown(PointerEventData eventData)
-        {
-            base.OnPointerDown(eventData);
-
-            // OnDrag runs right away so the press itself gives an axis and places the handle,
-            // without waiting for the first move.
-            mPointerDownUiPosition = screenPosition2UIPosition(eventData.position);
-            BgEnableRT.anchoredPosition = mPointerDownUiPosition;
-            BgPointRT.anchoredPosition = mPointerDownUiPosition;
-            BgPointRT.gameObject.SetActive(true);
-
-            Vector2 axis;
-            float strength;
-            OnDrag(eventData, out axis, out strength);
-        }
-
-        /// <summary>
-        /// Restores the idle layout, like the IsEnable setter but with the inside handle always
-        /// shown.
-        /// </summary>
-        public override void OnPointerUp()
-        {
-            base.OnPointerUp();
-
-            BgEnableRT.anchoredPosition = OrginalUiPosition;
-            DragInsideRT.gameObject.SetActive(true);
-            DragInsideRT.anchoredPosition = OrginalUiPosition;
-            BgPointRT.gameObject.SetActive(false);
-            BgPointRT.anchoredPosition = OrginalUiPosition;
-            DragOutsideRT.gameObject.SetActive(false);
-            DragOutsideRT.anchoredPosition = OrginalUiPosition;
-        }
-
         private bool onHandleNormalDrag(PointerEventData eventData, out Vector2 axis, out float strength)
         {
             var originUiPosition = mPointerDownUiPosition;

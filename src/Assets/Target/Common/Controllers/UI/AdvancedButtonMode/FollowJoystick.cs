@@ -4,10 +4,10 @@ using UnityEngine.EventSystems;
 namespace Assets.Target.Common.Controllers.UI.AdvancedButtonMode
 {
     /// <summary>
-    /// Floating joystick that only computes the axis: unlike the fixed-point mode, OnDrag moves no
-    /// circles after touch-down.
+    /// Floating joystick: the base jumps to the touch point on press, and OnDrag (in
+    /// FollowJoystick.2.cs) pulls it along after the finger.
     /// </summary>
-    public class FollowJoystick : ModeBase
+    public partial class FollowJoystick : ModeBase
     {
         // UI 初始开始位置
         public Vector2 OrginalUiPosition;
@@ -89,8 +89,7 @@ namespace Assets.Target.Common.Controllers.UI.AdvancedButtonMode
             // 假装接受 鼠标拖拽
             Vector2 axis;
             float strength;
-            // Computed only for consistency with the other modes; the result is discarded and no
-            // visuals change in OnDrag.
+            // The press itself places the handle; the axis result is discarded here.
             OnDrag(eventData, out axis, out strength);
         }
 
@@ -114,30 +113,6 @@ namespace Assets.Target.Common.Controllers.UI.AdvancedButtonMode
             // 外围圈圆隐藏
             DragOutsideRT.gameObject.SetActive(false);
             DragOutsideRT.anchoredPosition = OrginalUiPosition;
-        }
-
-        // 当Draging时,提供小方向和大小,只要True就表示成功触发了轴
-        public override bool OnDrag(PointerEventData eventData, out Vector2 axis, out float strength)
-        {
-            // UI 位置
-            Vector2 originalUiPosition = mPointerDownUiPosition;
-
-            // 实时手指 UI坐标
-            Vector2 fingerPosition = screenPosition2UIPosition(eventData.position);
-
-            // 轴的原始坐标
-            Vector2 virtualFingerPosition;
-
-            // 计算轴和手指位置
-            bool isFireEvent = calculateAxisAndFingerPosition(originalUiPosition, fingerPosition, out axis, out virtualFingerPosition);
-
-            // 计算轴大小
-            strength = 0.0f;
-            // Strength stays 0 whenever the axis did not fire.
-            if (isFireEvent)
-                strength = calculateStrength(originalUiPosition, virtualFingerPosition);
-
-            return isFireEvent;
         }
     }
 }

@@ -1,0 +1,8 @@
+/// <summary>
+/// What a SceneTrigger zone stands for; CaveEntrance sets the roof animator's state from it.
+/// </summary>
+public enum SceneTriggerType
+{
+    CaveBorderEvent,
+    CaveEvent,
+}
