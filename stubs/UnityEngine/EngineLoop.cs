@@ -226,7 +226,7 @@ namespace UnityEngine
         /// <summary>Called when a GameObject's active-in-hierarchy state flips, for it and the children it carries along.</summary>
         internal static void ActiveChanged(GameObject go, bool nowActive)
         {
-            if (go.m_Destroyed || !go.activeSelf) return;
+            if (go.m_Destroyed) return;
             foreach (var c in go.m_Components.ToList())
                 if (c is MonoBehaviour b)
                 {
@@ -237,7 +237,8 @@ namespace UnityEngine
                         if (b.enabled) Send(b, "OnDisable");
                     }
                 }
-            foreach (Transform child in go.transform) ActiveChanged(child.gameObject, nowActive);
+            foreach (Transform child in go.transform)
+                if (child.gameObject.activeSelf) ActiveChanged(child.gameObject, nowActive);
         }
 
         internal static void ParentChanged(Transform t, Transform oldParent, Transform newParent, bool wasActive)

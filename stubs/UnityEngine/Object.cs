@@ -204,10 +204,15 @@ namespace UnityEngine
         internal override void DestroyNow()
         {
             if (m_Destroyed) return;
-            foreach (Transform child in transform.Children().ToList()) child.gameObject.DestroyNow();
-            foreach (var c in m_Components.ToList()) c.DestroyNow();
+            DestroyTree();
             transform.SetParent(null, false);
-            base.DestroyNow();
+        }
+
+        void DestroyTree()
+        {
+            foreach (Transform child in transform.Children().ToList()) child.gameObject.DestroyTree();
+            foreach (var c in m_Components.ToList()) c.DestroyNow();
+            m_Destroyed = true;
             EngineLoop.Unregister(this);
         }
 
@@ -217,6 +222,7 @@ namespace UnityEngine
         {
             var map = new Dictionary<Object, Object>();
             var copy = CloneHierarchy(this, null, map);
+            copy.name = name + "(Clone)";
             foreach (var pair in map)
                 if (pair.Key is Component) ((Component)pair.Value).RemapReferences(map);
             EngineLoop.ClonedAndRegistered(copy);
@@ -293,7 +299,7 @@ namespace UnityEngine
                 bool engine = t.Assembly == typeof(Component).Assembly;
                 if (engine && (scriptsOnly || t == typeof(MonoBehaviour))) continue;
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                    if (!f.IsInitOnly && (engine || ((f.IsPublic || f.IsDefined(typeof(SerializeField), false)) && !f.IsNotSerialized)))
+                    if (!f.IsInitOnly && (engine || ((f.IsPublic || f.IsDefined(typeof(SerializeField), false)) && (f.Attributes & FieldAttributes.NotSerialized) == 0)))
                         yield return f;
             }
             if (typeof(Behaviour).IsAssignableFrom(type) && !scriptsOnly)
