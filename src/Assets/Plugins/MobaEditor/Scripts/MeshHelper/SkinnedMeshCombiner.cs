@@ -382,8 +382,8 @@ namespace Assets.Plugins.MobaEditor.Scripts.MeshHelper
             var subMeshCount = Mathf.Min(mesh.subMeshCount, sourceRenderer.sharedMaterials.Length);
             for (var i = 0; i < subMeshCount; ++i)
             {
-                var material = sourceRenderer.sharedMaterials[i];
-                this.mTextures.Add(material.mainTexture as Texture2D);
+                var subMaterial = sourceRenderer.sharedMaterials[i];
+                this.mTextures.Add(subMaterial.mainTexture as Texture2D);
             }
             
             var originMaterial = sourceRenderer.sharedMaterials[0];
