@@ -162,7 +162,10 @@ namespace UnityEngine
                 var places = Shelves(sizes, padding, w, out int used);
                 int h = NextPowerOfTwo(used);
                 if (h > maxSize) continue;
-                if (best == null || w * h < bestWidth * bestHeight || (w * h == bestWidth * bestHeight && Math.Max(w, h) < Math.Max(bestWidth, bestHeight)))
+                // The smallest area wins, then the squarer, then the wider.
+                long area = (long)w * h, bestArea = (long)bestWidth * bestHeight;
+                int side = Math.Max(w, h), bestSide = Math.Max(bestWidth, bestHeight);
+                if (best == null || area < bestArea || (area == bestArea && (side < bestSide || (side == bestSide && w > bestWidth))))
                 {
                     best = places; bestWidth = w; bestHeight = h;
                 }

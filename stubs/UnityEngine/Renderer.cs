@@ -30,7 +30,7 @@ namespace UnityEngine
             get
             {
                 if (m_Materials.Length == 0 || m_Materials[0] == null) return null;
-                m_Materials[0] = Instanced(m_Materials[0]);
+                if (m_Materials[0].m_InstanceOwner != this) SetFirst(Instanced(m_Materials[0]));
                 return m_Materials[0];
             }
             set { SetFirst(value); }
@@ -41,9 +41,11 @@ namespace UnityEngine
         {
             get
             {
-                for (int i = 0; i < m_Materials.Length; i++)
-                    if (m_Materials[i] != null) m_Materials[i] = Instanced(m_Materials[i]);
-                return (Material[])m_Materials.Clone();
+                var own = (Material[])m_Materials.Clone();
+                for (int i = 0; i < own.Length; i++)
+                    if (own[i] != null) own[i] = Instanced(own[i]);
+                m_Materials = own;
+                return (Material[])own.Clone();
             }
             set { sharedMaterials = value; }
         }
@@ -57,6 +59,7 @@ namespace UnityEngine
             return copy;
         }
 
+        // The array is replaced, never changed in place: a cloned renderer may share it.
         void SetFirst(Material value)
         {
             if (m_Materials.Length == 0) m_Materials = new[] { value };
