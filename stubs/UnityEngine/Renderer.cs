@@ -120,6 +120,4 @@ namespace UnityEngine
         public Color startColor { get; set; } = Color.white;
         public Color endColor { get; set; } = Color.white;
     }
-
-    public class ParticleSystemRenderer : Renderer { }
 }
