@@ -118,6 +118,14 @@ namespace UnityEngine
             return new Vector3((clip.x / w * 0.5f + 0.5f) * PixelWidth, (clip.y / w * 0.5f + 0.5f) * PixelHeight, -camera.z);
         }
 
+        /// <summary>The ray from the near plane through a pixel position.</summary>
+        public Ray ScreenPointToRay(Vector3 position)
+        {
+            var near = ScreenToWorldPoint(new Vector3(position.x, position.y, nearClipPlane));
+            var far = ScreenToWorldPoint(new Vector3(position.x, position.y, nearClipPlane + 1f));
+            return new Ray(near, far - near);
+        }
+
         /// <summary>A pixel position (z: distance along the view) to the world point there.</summary>
         public Vector3 ScreenToWorldPoint(Vector3 position)
         {
