@@ -124,8 +124,9 @@ namespace UnityEngine
         /// Each instance adds all of its mesh's vertices with their channels (a channel some meshes
         /// lack is zero there, white for colours) and the triangles of its submesh, offset to the
         /// added vertices: all in one submesh when merging, else one submesh per instance. With
-        /// useMatrices the instance's transform moves positions, normals and tangents. Bind poses
-        /// are appended and bone indices offset past the bind poses before them, as the engine does.
+        /// useMatrices the instance's transform moves positions, normals and tangents. Each mesh's
+        /// bind poses are appended once, when it first comes (its submeshes share them), and its bone
+        /// indices offset to where they start, so the bones list the meshes' bones in that order.
         /// </summary>
         public void CombineMeshes(CombineInstance[] combine, bool mergeSubMeshes = true, bool useMatrices = true)
         {
@@ -136,6 +137,7 @@ namespace UnityEngine
             var uvs = new[] { new List<Vector2>(), new List<Vector2>(), new List<Vector2>(), new List<Vector2>() };
             var weights = new List<BoneWeight>();
             var poses = new List<Matrix4x4>();
+            var poseStarts = new Dictionary<Mesh, int>();
             var subMeshes = new List<int[]>();
             var merged = new List<int>();
             var meshes = combine.Select(c => c.mesh).Where(m => m != null).ToList();
@@ -150,6 +152,11 @@ namespace UnityEngine
                 int offset = verts.Count, n = m.vertexCount;
                 var matrix = ci.transform;
                 var normalMatrix = matrix.inverse.transpose;
+                if (!poseStarts.TryGetValue(m, out int poseStart))
+                {
+                    poseStarts[m] = poseStart = poses.Count;
+                    poses.AddRange(m.m_Bindposes);
+                }
                 for (int v = 0; v < n; v++)
                 {
                     verts.Add(useMatrices ? matrix.MultiplyPoint3x4(m.m_Vertices[v]) : m.m_Vertices[v]);
@@ -174,12 +181,11 @@ namespace UnityEngine
                     if (hasWeights)
                     {
                         var w = m.m_BoneWeights.Length > 0 ? m.m_BoneWeights[v] : new BoneWeight();
-                        w.boneIndex0 += poses.Count; w.boneIndex1 += poses.Count;
-                        w.boneIndex2 += poses.Count; w.boneIndex3 += poses.Count;
+                        w.boneIndex0 += poseStart; w.boneIndex1 += poseStart;
+                        w.boneIndex2 += poseStart; w.boneIndex3 += poseStart;
                         weights.Add(w);
                     }
                 }
-                poses.AddRange(m.m_Bindposes);
                 var tris = m.m_SubMeshes[ci.subMeshIndex].Select(t => t + offset).ToArray();
                 if (mergeSubMeshes) merged.AddRange(tris); else subMeshes.Add(tris);
             }

@@ -370,7 +370,7 @@ namespace Assets.Plugins.MobaEditor.Scripts.MeshHelper
         public void CombineMaterialsForSubMeshes(SkinnedMeshRenderer sourceRenderer)
         {
             // A renderer with exactly one material has nothing to merge.
-            if (sourceRenderer.materials != null && sourceRenderer.materials.Length == 1)
+            if (sourceRenderer.sharedMaterials != null && sourceRenderer.sharedMaterials.Length == 1)
             {
                 return;
             }
