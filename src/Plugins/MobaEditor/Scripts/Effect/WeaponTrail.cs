@@ -132,6 +132,9 @@ namespace Plugins.MobaEditor.Scripts.Effect
                     if (clip == null)
                     {
                         Debug.LogErrorFormat("控制器中没有叫 {0} 的动画片段", name);
+                        // A window that never matches keeps these lists in step with m_EmitClipNameL.
+                        m_emitStartNTL.Add(float.NaN);
+                        m_emitEndNTL.Add(float.NaN);
                         continue;
                     }
                     // Example: at 30 fps and 1 s long there are 30 frames. Start frame 6 gives 0.2
