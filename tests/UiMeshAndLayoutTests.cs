@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using Plugins.UGUIExpand;
 using UnityEngine;
 using UnityEngine.UI;
@@ -150,6 +151,14 @@ namespace Tests
             EngineLoop.RunFrame(Dt);
             Near(new Vector2(-165, -50), kids[0].anchoredPosition);
             Near(new Vector2(165, -50), kids[3].anchoredPosition);
+
+            // The "test" context menu resizes the rect, which lays the children out again next frame.
+            ((RectTransform)layout.transform).sizeDelta = new Vector2(300, 20);
+            EngineLoop.RunFrame(Dt);
+            kids[0].anchoredPosition = Vector2.zero;
+            typeof(SimpleLayout).GetMethod("Test", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(layout, null);
+            EngineLoop.RunFrame(Dt);
+            Near(new Vector2(-165, -50), kids[0].anchoredPosition);
         }
 
         [Fact]

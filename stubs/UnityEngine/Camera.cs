@@ -30,7 +30,7 @@ namespace UnityEngine
         /// <summary>The first enabled camera on an active object tagged "MainCamera"; null when there is none.</summary>
         public static Camera main
         {
-            get { return FindObjectsOfType<Camera>().FirstOrDefault(c => c.enabled && c.CompareTag("MainCamera")); }
+            get { return FindObjectsOfType<Camera>().FirstOrDefault(c => c.enabled && c.tag == "MainCamera"); }
         }
 
         public bool orthographic { get; set; }

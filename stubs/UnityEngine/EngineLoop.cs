@@ -44,13 +44,6 @@ namespace UnityEngine
             for (int i = 0; i < count; i++) RunFrame(deltaTime);
         }
 
-        /// <summary>Runs frames until the given number of seconds has passed.</summary>
-        public static void RunSeconds(float seconds, float deltaTime)
-        {
-            int count = Mathf.RoundToInt(seconds / deltaTime);
-            RunFrames(count, deltaTime);
-        }
-
         /// <summary>Runs one frame in edit mode: only behaviours marked ExecuteInEditMode get their calls.</summary>
         public static void RunEditModeFrame(float deltaTime)
         {
@@ -75,7 +68,7 @@ namespace UnityEngine
         }
 
         public static Vector3 MousePosition { set { Input.s_MousePosition = value; } }
-        /// <summary>The button reads as down during the next frame and held until released.</summary>
+        /// <summary>The button reads as down during the next frame.</summary>
         public static void PressMouseButton(int button) { Input.s_PendingDown.Add(button); }
         /// <summary>The button reads as up during the next frame.</summary>
         public static void ReleaseMouseButton(int button) { Input.s_PendingUp.Add(button); }
@@ -247,6 +240,20 @@ namespace UnityEngine
             ChildrenChanged(oldParent);
             ChildrenChanged(newParent);
             if (wasActive != t.gameObject.activeInHierarchy) ActiveChanged(t.gameObject, !wasActive);
+            Broadcast(t.gameObject, "OnTransformParentChanged", true);
+            var oldCanvas = oldParent == null ? null : oldParent.GetComponentInParent<Canvas>();
+            var newCanvas = newParent == null ? null : newParent.GetComponentInParent<Canvas>();
+            if (!ReferenceEquals(oldCanvas, newCanvas)) Broadcast(t.gameObject, "OnCanvasHierarchyChanged", true);
+        }
+
+        /// <summary>Sends a message to the active scripts on an object and, when asked, on everything below it.</summary>
+        internal static void Broadcast(GameObject go, string message, bool children)
+        {
+            if (!go.activeInHierarchy) return;
+            foreach (var c in go.m_Components.ToList())
+                if (c is MonoBehaviour b && b.isActiveAndEnabled) Send(b, message);
+            if (children)
+                foreach (Transform child in go.transform) Broadcast(child.gameObject, message, true);
         }
 
         static void ChildrenChanged(Transform p)
@@ -263,24 +270,19 @@ namespace UnityEngine
     {
         public static float time { get; private set; }
         public static float deltaTime { get; private set; }
-        public static float unscaledDeltaTime { get; private set; }
         public static float realtimeSinceStartup { get; private set; }
-        public static int frameCount { get; private set; }
         public static float timeScale { get; set; } = 1f;
 
         internal static void Advance(float dt)
         {
-            unscaledDeltaTime = dt;
             deltaTime = dt * timeScale;
             time += deltaTime;
             realtimeSinceStartup += dt;
-            frameCount++;
         }
 
         internal static void Reset()
         {
-            time = deltaTime = unscaledDeltaTime = realtimeSinceStartup = 0;
-            frameCount = 0;
+            time = deltaTime = realtimeSinceStartup = 0;
             timeScale = 1f;
         }
     }
@@ -305,17 +307,16 @@ namespace UnityEngine
     {
         internal static Vector3 s_MousePosition;
         internal static readonly HashSet<int> s_PendingDown = new HashSet<int>(), s_PendingUp = new HashSet<int>();
-        static readonly HashSet<int> s_Down = new HashSet<int>(), s_Up = new HashSet<int>(), s_Held = new HashSet<int>();
+        static readonly HashSet<int> s_Down = new HashSet<int>(), s_Up = new HashSet<int>();
 
         public static Vector3 mousePosition { get { return s_MousePosition; } }
         public static bool GetMouseButtonDown(int button) { return s_Down.Contains(button); }
         public static bool GetMouseButtonUp(int button) { return s_Up.Contains(button); }
-        public static bool GetMouseButton(int button) { return s_Held.Contains(button); }
 
         internal static void BeginFrame()
         {
-            foreach (var b in s_PendingDown) { s_Down.Add(b); s_Held.Add(b); }
-            foreach (var b in s_PendingUp) { s_Up.Add(b); s_Held.Remove(b); }
+            s_Down.UnionWith(s_PendingDown);
+            s_Up.UnionWith(s_PendingUp);
             s_PendingDown.Clear();
             s_PendingUp.Clear();
         }
@@ -325,7 +326,7 @@ namespace UnityEngine
         internal static void Reset()
         {
             s_MousePosition = Vector3.zero;
-            s_PendingDown.Clear(); s_PendingUp.Clear(); s_Down.Clear(); s_Up.Clear(); s_Held.Clear();
+            s_PendingDown.Clear(); s_PendingUp.Clear(); s_Down.Clear(); s_Up.Clear();
         }
     }
 
@@ -345,13 +346,8 @@ namespace UnityEngine
         }
 
         public static void Log(object message) { Write(LogType.Log, message); }
-        public static void Log(object message, Object context) { Write(LogType.Log, message); }
-        public static void LogFormat(string format, params object[] args) { Write(LogType.Log, string.Format(format, args)); }
         public static void LogWarning(object message) { Write(LogType.Warning, message); }
-        public static void LogWarning(object message, Object context) { Write(LogType.Warning, message); }
-        public static void LogWarningFormat(string format, params object[] args) { Write(LogType.Warning, string.Format(format, args)); }
         public static void LogError(object message) { Write(LogType.Error, message); }
-        public static void LogError(object message, Object context) { Write(LogType.Error, message); }
         public static void LogErrorFormat(string format, params object[] args) { Write(LogType.Error, string.Format(format, args)); }
     }
 

@@ -17,7 +17,6 @@ namespace UnityEngine
         readonly int m_Id = ++s_NextId;
 
         public virtual string name { get { return m_Name; } set { m_Name = value; } }
-        public int GetInstanceID() { return m_Id; }
         public override string ToString() { return name + " (" + GetType().FullName + ")"; }
         public override int GetHashCode() { return m_Id; }
         public override bool Equals(object other) { return ReferenceEquals(this, other) || (other == null && m_Destroyed); }
@@ -44,8 +43,6 @@ namespace UnityEngine
             obj.DestroyNow();
         }
 
-        public static void DontDestroyOnLoad(Object target) { }
-
         internal virtual void DestroyNow() { m_Destroyed = true; }
 
         /// <summary>A copy of this object; GameObjects and Components clone their whole hierarchy.</summary>
@@ -65,26 +62,6 @@ namespace UnityEngine
             copy.name = original.name + "(Clone)";
             return copy;
         }
-
-        public static T Instantiate<T>(T original, Transform parent) where T : Object { return Instantiate(original, parent, false); }
-
-        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object
-        {
-            var copy = Instantiate(original);
-            var go = (copy as GameObject) ?? (copy as Component)?.gameObject;
-            if (go != null) go.transform.SetParent(parent, worldPositionStays);
-            return copy;
-        }
-
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
-        {
-            var copy = Instantiate(original);
-            var go = (copy as GameObject) ?? (copy as Component)?.gameObject;
-            if (go != null) { go.transform.position = position; go.transform.rotation = rotation; }
-            return copy;
-        }
-
-        public static T FindObjectOfType<T>() where T : Object { return FindObjectsOfType<T>().FirstOrDefault(); }
 
         public static T[] FindObjectsOfType<T>() where T : Object
         {
@@ -120,7 +97,6 @@ namespace UnityEngine
         public GameObject gameObject { get { return this; } }
         public int layer { get; set; }
         public string tag { get { return m_Tag; } set { m_Tag = value; } }
-        public bool CompareTag(string t) { return m_Tag == t; }
         public bool activeSelf { get { return m_ActiveSelf; } }
         public bool activeInHierarchy
         {
@@ -264,7 +240,6 @@ namespace UnityEngine
         public Transform transform { get { return m_GameObject.transform; } }
         public override string name { get { return m_GameObject.name; } set { m_GameObject.name = value; } }
         public string tag { get { return m_GameObject.tag; } set { m_GameObject.tag = value; } }
-        public bool CompareTag(string t) { return m_GameObject.CompareTag(t); }
 
         public T GetComponent<T>() { return m_GameObject.GetComponent<T>(); }
         public Component GetComponent(Type type) { return m_GameObject.GetComponent(type); }
@@ -381,16 +356,5 @@ namespace UnityEngine
             if (routine.MoveNext()) m_Coroutines.Add(co); else co.Done = true;
             return co;
         }
-
-        public void StopCoroutine(Coroutine routine)
-        {
-            if (routine == null) return;
-            routine.Done = true;
-            m_Coroutines.Remove(routine);
-        }
-
-        public void StopAllCoroutines() { m_Coroutines.Clear(); }
-
-        public static void print(object message) { Debug.Log(message); }
     }
 }

@@ -24,7 +24,6 @@ namespace UnityEngine
         public Vector3 localPosition { get { return m_LocalPosition; } set { m_LocalPosition = value; Changed(); } }
         public Quaternion localRotation { get { return m_LocalRotation; } set { m_LocalRotation = value; Changed(); } }
         public Vector3 localScale { get { return m_LocalScale; } set { m_LocalScale = value; Changed(); } }
-        public Vector3 localEulerAngles { get { return m_LocalRotation.eulerAngles; } set { localRotation = Quaternion.Euler(value); } }
 
         public Vector3 position
         {
@@ -69,10 +68,7 @@ namespace UnityEngine
         }
         public Matrix4x4 worldToLocalMatrix { get { return localToWorldMatrix.inverse; } }
 
-        public Vector3 TransformPoint(Vector3 p) { return localToWorldMatrix.MultiplyPoint3x4(p); }
         public Vector3 InverseTransformPoint(Vector3 p) { return worldToLocalMatrix.MultiplyPoint3x4(p); }
-        public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
-        public Vector3 InverseTransformDirection(Vector3 d) { return Quaternion.Inverse(rotation) * d; }
 
         public void LookAt(Transform target) { LookAt(target.position, Vector3.up); }
         public void LookAt(Transform target, Vector3 worldUp) { LookAt(target.position, worldUp); }
@@ -84,17 +80,8 @@ namespace UnityEngine
         }
 
         public Transform parent { get { return m_Parent; } set { SetParent(value, true); } }
-        public Transform root { get { var t = this; while (t.m_Parent != null) t = t.m_Parent; return t; } }
         public int childCount { get { return m_Children.Count; } }
         public Transform GetChild(int index) { return m_Children[index]; }
-        public int GetSiblingIndex() { return m_Parent == null ? 0 : m_Parent.m_Children.IndexOf(this); }
-        public void SetAsLastSibling()
-        {
-            if (m_Parent == null) return;
-            m_Parent.m_Children.Remove(this);
-            m_Parent.m_Children.Add(this);
-        }
-        public bool IsChildOf(Transform p) { for (var t = this; t != null; t = t.m_Parent) if (t == p) return true; return false; }
 
         public void SetParent(Transform p) { SetParent(p, true); }
 
@@ -162,10 +149,16 @@ namespace UnityEngine
         Vector2 m_Pivot = new Vector2(0.5f, 0.5f);
         Vector2 m_SizeDelta = new Vector2(100, 100);
 
-        public Vector2 anchorMin { get { return m_AnchorMin; } set { var a = anchoredPosition; m_AnchorMin = value; anchoredPosition = a; } }
-        public Vector2 anchorMax { get { return m_AnchorMax; } set { var a = anchoredPosition; m_AnchorMax = value; anchoredPosition = a; } }
+        public Vector2 anchorMin { get { return m_AnchorMin; } set { var r = rect; var a = anchoredPosition; m_AnchorMin = value; anchoredPosition = a; DimensionsChanged(r); } }
+        public Vector2 anchorMax { get { return m_AnchorMax; } set { var r = rect; var a = anchoredPosition; m_AnchorMax = value; anchoredPosition = a; DimensionsChanged(r); } }
         public Vector2 pivot { get { return m_Pivot; } set { m_Pivot = value; hasChanged = true; } }
-        public Vector2 sizeDelta { get { return m_SizeDelta; } set { m_SizeDelta = value; hasChanged = true; } }
+        public Vector2 sizeDelta { get { return m_SizeDelta; } set { var r = rect; m_SizeDelta = value; hasChanged = true; DimensionsChanged(r); } }
+
+        /// <summary>Tells the scripts on this object when its rect's size has changed, as Unity does.</summary>
+        void DimensionsChanged(Rect before)
+        {
+            if (rect.size != before.size) EngineLoop.Broadcast(gameObject, "OnRectTransformDimensionsChange", false);
+        }
 
         Rect ParentRect { get { var p = parent as RectTransform; return p == null ? new Rect(0, 0, 0, 0) : p.rect; } }
 
@@ -186,12 +179,6 @@ namespace UnityEngine
             set { var r = AnchorReference; localPosition = new Vector3(r.x + value.x, r.y + value.y, localPosition.z); }
         }
 
-        public Vector3 anchoredPosition3D
-        {
-            get { var a = anchoredPosition; return new Vector3(a.x, a.y, localPosition.z); }
-            set { anchoredPosition = new Vector2(value.x, value.y); localPosition = new Vector3(localPosition.x, localPosition.y, value.z); }
-        }
-
         public Rect rect
         {
             get
@@ -209,8 +196,10 @@ namespace UnityEngine
             set
             {
                 var d = value - offsetMin;
+                var r = rect;
                 m_SizeDelta -= d;
                 anchoredPosition += new Vector2(d.x * (1 - m_Pivot.x), d.y * (1 - m_Pivot.y));
+                DimensionsChanged(r);
             }
         }
 
@@ -220,18 +209,11 @@ namespace UnityEngine
             set
             {
                 var d = value - offsetMax;
+                var r = rect;
                 m_SizeDelta += d;
                 anchoredPosition += new Vector2(d.x * m_Pivot.x, d.y * m_Pivot.y);
+                DimensionsChanged(r);
             }
         }
-
-        public void SetSizeWithCurrentAnchors(RectTransform.Axis axis, float size)
-        {
-            var pr = ParentRect;
-            if (axis == Axis.Horizontal) m_SizeDelta.x = size - (m_AnchorMax.x - m_AnchorMin.x) * pr.width;
-            else m_SizeDelta.y = size - (m_AnchorMax.y - m_AnchorMin.y) * pr.height;
-        }
-
-        public enum Axis { Horizontal, Vertical }
     }
 }
