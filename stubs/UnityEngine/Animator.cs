@@ -75,7 +75,6 @@ namespace UnityEngine
 
         readonly Dictionary<string, int> m_Integers = new Dictionary<string, int>();
         readonly Dictionary<string, float> m_Floats = new Dictionary<string, float>();
-        readonly Dictionary<string, bool> m_Bools = new Dictionary<string, bool>();
         readonly HashSet<string> m_SetTriggers = new HashSet<string>();
         readonly Dictionary<int, State> m_States = new Dictionary<int, State>();
         readonly Vector3[] m_IKPositions = new Vector3[4];
@@ -101,8 +100,6 @@ namespace UnityEngine
         public int GetInteger(string name) { return m_Integers.TryGetValue(name, out var v) ? v : 0; }
         public void SetFloat(string name, float value) { m_Floats[name] = value; }
         public float GetFloat(string name) { return m_Floats.TryGetValue(name, out var v) ? v : 0f; }
-        public void SetBool(string name, bool value) { m_Bools[name] = value; }
-        public bool GetBool(string name) { return m_Bools.TryGetValue(name, out var v) && v; }
 
         /// <summary>Host-side: every SetTrigger call, in order.</summary>
         public readonly List<string> TriggersSet = new List<string>();
@@ -120,7 +117,6 @@ namespace UnityEngine
         public bool IsTriggerSet(string name) { return m_SetTriggers.Contains(name); }
 
         /// <summary>Host-side: how many times SetTrigger was called with this name.</summary>
-        public int TriggerCount(string name) { return TriggersSet.FindAll(t => t == name).Count; }
 
         // IK: goals, hints and look-at as plain records.
         public void SetIKPosition(AvatarIKGoal goal, Vector3 goalPosition) { m_IKPositions[(int)goal] = goalPosition; }

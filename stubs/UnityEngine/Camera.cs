@@ -59,7 +59,6 @@ namespace UnityEngine
             set { m_Aspect = value; }
         }
 
-        public void ResetAspect() { m_Aspect = null; }
 
         /// <summary>Host side: how many times Render was called.</summary>
         public int RenderCount { get; private set; }
@@ -109,15 +108,6 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>A world point to pixels (x, y from the bottom left) and its distance along the view (z).</summary>
-        public Vector3 WorldToScreenPoint(Vector3 position)
-        {
-            var camera = worldToCameraMatrix.MultiplyPoint3x4(position);
-            var clip = projectionMatrix * new Vector4(camera.x, camera.y, camera.z, 1f);
-            float w = clip.w == 0f ? 1f : clip.w;
-            return new Vector3((clip.x / w * 0.5f + 0.5f) * PixelWidth, (clip.y / w * 0.5f + 0.5f) * PixelHeight, -camera.z);
-        }
-
         /// <summary>The ray from the near plane through a pixel position.</summary>
         public Ray ScreenPointToRay(Vector3 position)
         {
@@ -153,11 +143,6 @@ namespace UnityEngine
         public void AddCommandBuffer(CameraEvent evt, CommandBuffer buffer)
         {
             m_CommandBuffers.Add(new KeyValuePair<CameraEvent, CommandBuffer>(evt, buffer));
-        }
-
-        public void RemoveCommandBuffer(CameraEvent evt, CommandBuffer buffer)
-        {
-            m_CommandBuffers.RemoveAll(p => p.Key == evt && p.Value == buffer);
         }
 
         public void RemoveAllCommandBuffers() { m_CommandBuffers.Clear(); }
@@ -208,7 +193,6 @@ namespace UnityEngine
     public sealed class Light : Behaviour
     {
         public Color color { get; set; } = Color.white;
-        public float intensity { get; set; } = 1f;
     }
 
     public enum LightmapsMode { NonDirectional = 0, CombinedDirectional = 1 }
@@ -216,7 +200,6 @@ namespace UnityEngine
     public sealed class LightmapData
     {
         public Texture2D lightmapColor { get; set; }
-        public Texture2D lightmapDir { get; set; }
     }
 
     public static class LightmapSettings
@@ -279,19 +262,6 @@ namespace UnityEngine
         {
             foreach (var pair in Layers) if (pair.Value == layerName) return pair.Key;
             return -1;
-        }
-
-        public static string LayerToName(int layer) { return Layers.TryGetValue(layer, out var n) ? n : ""; }
-
-        public static int GetMask(params string[] layerNames)
-        {
-            int mask = 0;
-            foreach (var n in layerNames)
-            {
-                int layer = NameToLayer(n);
-                if (layer >= 0) mask |= 1 << layer;
-            }
-            return mask;
         }
     }
 }

@@ -40,7 +40,6 @@ namespace UnityEngine.EventSystems
         /// <summary>Movement since the last event.</summary>
         public Vector2 delta { get; set; }
         /// <summary>Where the press began.</summary>
-        public Vector2 pressPosition { get; set; }
         public InputButton button { get; set; }
     }
 

@@ -14,7 +14,6 @@ namespace UnityEngine.Events
     {
         internal readonly List<Delegate> m_Calls = new List<Delegate>();
 
-        public void RemoveAllListeners() { m_Calls.Clear(); }
 
         internal void Add(Delegate call) { m_Calls.Add(call); }
 

@@ -70,7 +70,6 @@ namespace UnityEngine
         public int GetInt(string name) { return (int)GetFloat(name); }
 
         // Colours and vectors share one table, as in the engine.
-        public void SetVector(string name, Vector4 value) { m_Vectors[name] = value; }
         public Vector4 GetVector(string name) { return m_Vectors.TryGetValue(name, out var v) ? v : Vector4.zero; }
         public void SetColor(string name, Color value) { m_Vectors[name] = new Vector4(value.r, value.g, value.b, value.a); }
         public Color GetColor(string name) { var v = GetVector(name); return new Color(v.x, v.y, v.z, v.w); }

@@ -42,7 +42,6 @@ namespace UnityEngine
     {
         static System.Random s_rng = new System.Random();
 
-        public static void InitState(int seed) => s_rng = new System.Random(seed);
 
         public static float value => (float)s_rng.NextDouble();
 

@@ -314,7 +314,6 @@ namespace UnityEngine.UI
         readonly List<int> m_Indices = new List<int>();
 
         public int currentVertCount { get { return m_Vertices.Count; } }
-        public int currentIndexCount { get { return m_Indices.Count; } }
 
         public void Clear()
         {
