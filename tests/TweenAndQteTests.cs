@@ -209,6 +209,12 @@ namespace Tests
             Assert.All(Items(fx), i => Assert.Equal(Parked, i.position));
             Assert.Equal(3, itemsDone.Count);
             Assert.Equal(0, completed);
+
+            // Destroying the effect destroys its pooled items with it.
+            var items = Items(fx);
+            UnityEngine.Object.Destroy(fx);
+            EngineLoop.RunFrame(0.02f);
+            Assert.All(items, i => Assert.True(i == null));
         }
 
         static PlayerFallQteController Qte()

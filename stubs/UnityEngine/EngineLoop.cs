@@ -109,12 +109,13 @@ namespace UnityEngine
                 foreach (var b in ActiveBehaviours())
                     if (b.isActiveAndEnabled && b.GetComponent<Animator>() != null) Send(b, "OnAnimatorIK", 0);
             EndOfFrame?.Invoke();
-            var due = s_PendingDestroys.Where(p => p.Value <= Time.time).ToList();
-            foreach (var p in due)
-            {
-                s_PendingDestroys.Remove(p);
-                Object.DestroyImmediate(p.Key);
-            }
+            List<KeyValuePair<Object, float>> due;
+            while ((due = s_PendingDestroys.Where(p => p.Value <= Time.time).ToList()).Count > 0)
+                foreach (var p in due)
+                {
+                    s_PendingDestroys.Remove(p);
+                    Object.DestroyImmediate(p.Key);
+                }
             Input.EndFrame();
         }
 

@@ -33,14 +33,22 @@ namespace UnityEngine
         /// <summary>Takes effect at the end of the frame (or after t seconds), as in Unity.</summary>
         public static void Destroy(Object obj, float t = 0f)
         {
-            if (IsNull(obj)) return;
+            if (IsNull(obj) || RefusedTransform(obj)) return;
             EngineLoop.QueueDestroy(obj, Time.time + t);
         }
 
         public static void DestroyImmediate(Object obj, bool allowDestroyingAssets = false)
         {
-            if (IsNull(obj)) return;
+            if (IsNull(obj) || RefusedTransform(obj)) return;
             obj.DestroyNow();
+        }
+
+        /// <summary>A Transform goes only with its GameObject: Unity logs an error and destroys nothing.</summary>
+        static bool RefusedTransform(Object obj)
+        {
+            if (!(obj is Transform)) return false;
+            Debug.LogError("Can't destroy Transform component of '" + obj.name + "'. Destroy the game object instead.");
+            return true;
         }
 
         internal virtual void DestroyNow() { m_Destroyed = true; }

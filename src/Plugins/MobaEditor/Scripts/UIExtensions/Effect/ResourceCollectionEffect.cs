@@ -76,7 +76,7 @@ namespace Plugins.MobaEditor.Scripts.UIExtensions.Effect
                 {
                     if (null != item)
                     {
-                        Destroy(item);
+                        Destroy(item.gameObject);
                     }
                 }
                 mItemPool.Clear();
