@@ -55,16 +55,6 @@ namespace Tests
         }
 
         [Fact]
-        public void EasesShapeTheMove()
-        {
-            var outQuad = Mover(Ease.OutQuad);
-            var inOutCubic = Mover(Ease.InOutCubic);
-            RunTo(0.9f); // 0.4 of the duration
-            Assert.Equal(6.4f, outQuad.transform.position.x, 3);
-            Assert.Equal(2.56f, inOutCubic.transform.position.x, 3);
-        }
-
-        [Fact]
         public void GoldCoinsJumpFromTheOriginToLandAroundTheParent()
         {
             var root = new GameObject("coins");

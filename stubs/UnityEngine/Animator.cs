@@ -93,7 +93,6 @@ namespace UnityEngine
             set { m_Controller = value; m_States.Clear(); }
         }
 
-        public float speed { get; set; } = 1f;
 
         // Parameters: plain records, 0/false when never set.
         public void SetInteger(string name, int value) { m_Integers[name] = value; }
@@ -104,14 +103,13 @@ namespace UnityEngine
         /// <summary>Host-side: every SetTrigger call, in order.</summary>
         public readonly List<string> TriggersSet = new List<string>();
 
-        /// <summary>No transition consumes a trigger here: it stays set until ResetTrigger.</summary>
+        /// <summary>No transition consumes a trigger here: it stays set.</summary>
         public void SetTrigger(string name)
         {
             TriggersSet.Add(name);
             m_SetTriggers.Add(name);
         }
 
-        public void ResetTrigger(string name) { m_SetTriggers.Remove(name); }
 
         /// <summary>Host-side: whether the trigger is set and not reset since.</summary>
         public bool IsTriggerSet(string name) { return m_SetTriggers.Contains(name); }
@@ -201,14 +199,14 @@ namespace UnityEngine
             return null;
         }
 
-        /// <summary>Each frame: every enabled animator on an active object moves its states on by deltaTime * speed / length.</summary>
+        /// <summary>Each frame: every enabled animator on an active object moves its states on by deltaTime / length.</summary>
         static void Advance(float deltaTime)
         {
             foreach (var animator in FindObjectsOfType<Animator>())
             {
                 if (!animator.enabled) continue;
                 foreach (var s in animator.m_States.Values)
-                    if (s.clip.length > 0f) s.normalizedTime += deltaTime * animator.speed / s.clip.length;
+                    if (s.clip.length > 0f) s.normalizedTime += deltaTime / s.clip.length;
             }
         }
     }

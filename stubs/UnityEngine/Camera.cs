@@ -59,12 +59,8 @@ namespace UnityEngine
             set { m_Aspect = value; }
         }
 
-
-        /// <summary>Host side: how many times Render was called.</summary>
-        public int RenderCount { get; private set; }
-
-        /// <summary>Draws nothing (a renderer is not rebuilt); counted for the host.</summary>
-        public void Render() { RenderCount++; }
+        /// <summary>Draws nothing: a renderer is not rebuilt.</summary>
+        public void Render() { }
 
         /// <summary>Takes the other camera's settings; this camera's transform stays where it is.</summary>
         public void CopyFrom(Camera other)
@@ -154,12 +150,11 @@ namespace UnityEngine
 
         public int commandBufferCount { get { return m_CommandBuffers.Count; } }
 
-        /// <summary>A copy keeps the settings; command buffers and the render count start empty.</summary>
+        /// <summary>A copy keeps the settings; its command buffers start empty.</summary>
         internal override Component CloneComponent()
         {
             var copy = (Camera)base.CloneComponent();
             copy.m_CommandBuffers = new List<KeyValuePair<CameraEvent, CommandBuffer>>();
-            copy.RenderCount = 0;
             return copy;
         }
     }

@@ -237,15 +237,13 @@ namespace UnityEngine
 
         public int depth { get; set; }
         public RenderTextureFormat format { get; set; }
-        public int antiAliasing { get; set; } = 1;
-
         /// <summary>Host side: the temporary textures handed out and not yet released.</summary>
         public static IReadOnlyList<RenderTexture> Temporaries { get { return s_Temporaries; } }
 
         public static RenderTexture GetTemporary(int width, int height, int depthBuffer = 0, RenderTextureFormat format = RenderTextureFormat.Default,
             RenderTextureReadWrite readWrite = RenderTextureReadWrite.Default, int antiAliasing = 1)
         {
-            var rt = new RenderTexture(width, height, depthBuffer, format) { antiAliasing = antiAliasing };
+            var rt = new RenderTexture(width, height, depthBuffer, format);
             s_Temporaries.Add(rt);
             return rt;
         }

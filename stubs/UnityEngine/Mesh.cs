@@ -51,8 +51,6 @@ namespace UnityEngine
         }
         public Vector2[] uv { get { return Copy(m_UVs[0]); } set { SetChannel(ref m_UVs[0], value, "uv"); } }
         public Vector2[] uv2 { get { return Copy(m_UVs[1]); } set { SetChannel(ref m_UVs[1], value, "uv2"); } }
-        public Vector2[] uv3 { get { return Copy(m_UVs[2]); } set { SetChannel(ref m_UVs[2], value, "uv3"); } }
-        public Vector2[] uv4 { get { return Copy(m_UVs[3]); } set { SetChannel(ref m_UVs[3], value, "uv4"); } }
         public BoneWeight[] boneWeights { get { return Copy(m_BoneWeights); } set { SetChannel(ref m_BoneWeights, value, "boneWeights"); } }
         public Matrix4x4[] bindposes { get { return Copy(m_Bindposes); } set { m_Bindposes = Copy(value); } }
 

@@ -52,7 +52,6 @@ namespace UnityEngine.UI
             {
                 if (m_Material == value) return;
                 m_Material = value;
-                SetMaterialDirty();
             }
         }
 
@@ -95,7 +94,6 @@ namespace UnityEngine.UI
         public virtual void SetAllDirty()
         {
             SetVerticesDirty();
-            SetMaterialDirty();
         }
 
         public virtual void SetVerticesDirty()
@@ -104,9 +102,6 @@ namespace UnityEngine.UI
             m_VertsDirty = true;
             Queue(this);
         }
-
-        /// <summary>Nothing to rebuild here: the material drawn with is read from material itself.</summary>
-        public virtual void SetMaterialDirty() { }
 
         protected override void OnEnable()
         {
