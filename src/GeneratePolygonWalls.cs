@@ -44,18 +44,18 @@ public class GeneratePolygonWalls : MonoBehaviour
 
         // The last child only marks the end point, so wall components left on it from an earlier
         // layout are removed.
-        if (wallCount > 2)
+        if (wallCount > 1)
         {
             var lastTarget = gameObject.transform.GetChild(wallCount - 1);
             var boxCollider = lastTarget.gameObject.GetComponent<BoxCollider>();
             if (boxCollider != null)
             {
-                Destroy(boxCollider);
+                DestroyImmediate(boxCollider);
             }
             var navmeshObs = lastTarget.gameObject.GetComponent<NavMeshObstacle>();
             if (navmeshObs != null)
             {
-                Destroy(navmeshObs);
+                DestroyImmediate(navmeshObs);
             }
         }
     }

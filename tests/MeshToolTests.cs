@@ -64,42 +64,45 @@ namespace Tests
         }
 
         [Fact]
-        public void CombineMergesAllSourcesIntoOneAtlasedSkinnedMesh()
+        public void CombineMergesPreparedPartsIntoOneAtlasedSkinnedMesh()
         {
             var source = Node("source");
             var boneRoot = Skeleton("boneRoot", "hip", "spine", "head");
-            var own = Skeleton("own", "hip", "spine", "head", "tail").GetComponentsInChildren<Transform>(true);
+            Node("foot", Node("thigh", boneRoot));
+            var own = Skeleton("own", "hip", "spine", "head", "thigh", "foot").GetComponentsInChildren<Transform>(true);
             Material a0 = Mat("a0", 64), a1 = Mat("a1", 64), b = Mat("b", 128);
-            Mesh meshA = Skinned(4, new[] { 0, 1, 2 }, new[] { 2, 1, 3 }), meshB = Skinned(3, new[] { 0, 1, 2 });
-            var rA = Renderer(Node("A", source), meshA, new[] { own[1], own[2] }, a0, a1);
-            var rB = Renderer(Node("B", source), meshB, new[] { own[3], own[4] }, b);
+            var meshA = Skinned(9, new[] { 0, 4, 8 }, new[] { 8, 4, 7 });
+            meshA.bindposes = new[] { Matrix4x4.Translate(Vector3.right), Matrix4x4.Translate(Vector3.up), Matrix4x4.Translate(Vector3.forward) };
+            var rA = Renderer(Node("A", source), meshA, new[] { own[1], own[2], own[3] }, a0, a1);
+            // Parts are prepared with one submesh each, as the program does.
+            rA.gameObject.AddComponent<AutoSkinnedMeshCombiner>();
+            var meshB = Skinned(4, new[] { 0, 1, 2 });
+            var rB = Renderer(Node("B", source), meshB, new[] { own[4], own[5] }, b);
             rB.gameObject.SetActive(false);
+            var parts = new[] { rA, rB };
+            var partA = rA.sharedMesh;
 
             var result = SkinnedMeshCombiner.Shared.Combine(source, boneRoot, true);
 
             var mesh = result.Mesh;
             Assert.Equal("CombinedMesh", mesh.name);
             Assert.Equal(1, mesh.subMeshCount);
-            Assert.Equal(meshA.vertices.Concat(meshA.vertices).Concat(meshB.vertices), mesh.vertices);
-            Assert.Equal(new[] { 0, 1, 2, 6, 5, 7, 8, 9, 10 }, mesh.triangles);
-            var rects = Rects(a0, a1, b);
-            var copyOf = new[] { meshA, meshA, meshB };
-            var rect = new[] { 0, 0, 0, 0, 1, 1, 1, 1, 2, 2, 2 };
-            for (int v = 0; v < 11; v++)
+            Assert.Equal(partA.vertices.Concat(meshB.vertices), mesh.vertices);
+            Assert.Equal(Enumerable.Range(0, 9), mesh.triangles);
+            // Bones are boneRoot's own transforms, each part's in turn, with each part's bind poses.
+            Assert.Equal(boneRoot.GetComponentsInChildren<Transform>().Skip(1), result.Bones);
+            Assert.Equal(partA.bindposes.Concat(meshB.bindposes), mesh.bindposes);
+            var rects = Rects(rA.sharedMaterial, b);
+            for (int v = 0; v < 10; v++)
             {
-                var src = copyOf[rect[v]];
-                Assert.Equal(InRect(rects[rect[v]], src.uv[v % 4]), mesh.uv[v]);
-                Assert.Equal(InRect(rects[rect[v]], src.uv2[v % 4]), mesh.uv2[v]);
+                int part = v / 6, i = v % 6;
+                var src = part == 0 ? partA : meshB;
+                Assert.Equal(InRect(rects[part], src.uv[i]), mesh.uv[v]);
+                BoneWeight w = src.boneWeights[i], combined = mesh.boneWeights[v];
+                Assert.Equal(parts[part].bones[w.boneIndex0].name, result.Bones[combined.boneIndex0].name);
+                Assert.Equal(src.bindposes[w.boneIndex0], mesh.bindposes[combined.boneIndex0]);
+                Assert.Equal(w.weight0, combined.weight0);
             }
-            // Bones are boneRoot's own transforms; "tail" has none there and is skipped.
-            var rootBones = boneRoot.GetComponentsInChildren<Transform>();
-            Assert.Equal(new[] { rootBones[1], rootBones[2], rootBones[3] }, result.Bones);
-            Assert.Contains(EngineLoop.Logs, l => l.Key == LogType.Warning && l.Value == "Bone [tail] not support");
-            // Each vertex is still skinned to its own bone, with that mesh's bind pose.
-            Assert.Equal(meshA.bindposes.Concat(meshB.bindposes), mesh.bindposes);
-            var weights = mesh.boneWeights;
-            for (int v = 0; v < 11; v++)
-                Assert.Equal((v < 8 ? rA : rB).bones[v % 4 / 3].name, result.Bones[weights[v].boneIndex0].name);
 
             Assert.Equal("CombinedMaterial", result.Material.name);
             Assert.Equal(Color.red, result.Material.color);
@@ -113,14 +116,14 @@ namespace Tests
             var made = target.GetComponent<SkinnedMeshRenderer>();
             var first = made.sharedMaterial;
             Assert.Equal(new[] { "CombinedMaterial" }, made.sharedMaterials.Select(m => m.name));
-            Assert.Equal(11, made.sharedMesh.vertexCount);
+            Assert.Equal(10, made.sharedMesh.vertexCount);
             Assert.Equal(result.Bones, made.bones);
             var firstMesh = made.sharedMesh;
             var firstAtlas = first.mainTexture;
             SkinnedMeshCombiner.Shared.CombineAndMakeSkinnedMeshRender(source, boneRoot, target, true);
             Assert.True(firstMesh == null && first == null && firstAtlas == null);
             Assert.True(made.sharedMesh != null && made.sharedMaterial != null);
-            Assert.True(meshA != null && meshB != null && a0 != null && a0.mainTexture != null && b.mainTexture != null);
+            Assert.True(partA != null && meshB != null && a0 != null && a0.mainTexture != null && b.mainTexture != null);
         }
 
         [Fact]
@@ -152,17 +155,19 @@ namespace Tests
         [Fact]
         public void CloneCopiesTheRendererOntoBonesFoundByName()
         {
-            var own = Skeleton("own", "hip", "spine").GetComponentsInChildren<Transform>();
+            var own = Skeleton("own", "hip", "spine", "tail").GetComponentsInChildren<Transform>();
             var boneRoot = Skeleton("boneRoot", "hip", "spine").GetComponentsInChildren<Transform>();
             Material a0 = Mat("a0", 64), a1 = Mat("a1", 64);
             var mesh = Skinned(4, new[] { 0, 1, 2 }, new[] { 2, 1, 3 });
-            var r = Renderer(Node("src"), mesh, new[] { own[1], own[2] }, a0, a1);
+            var r = Renderer(Node("src"), mesh, new[] { own[1], own[2], own[3] }, a0, a1);
             var target = Node("target");
 
             SkinnedMeshCombiner.Shared.CloneSkinnedMeshRenderer(r, target, boneRoot[0]);
 
             var clone = target.GetComponent<SkinnedMeshRenderer>();
+            // "tail" has no transform under boneRoot and is skipped.
             Assert.Equal(new[] { boneRoot[1], boneRoot[2] }, clone.bones);
+            Assert.Contains(EngineLoop.Logs, l => l.Key == LogType.Warning && l.Value == "Bone [tail] not support");
             Assert.Same(boneRoot[1], clone.rootBone);
             Assert.Equal("CombinedMesh", clone.sharedMesh.name);
             Assert.Equal(6, clone.sharedMesh.vertexCount);

@@ -99,8 +99,7 @@ public class SceneComponentTests : SceneTest
         kids[3].gameObject.AddComponent<BoxCollider>();
         kids[3].gameObject.AddComponent<NavMeshObstacle>();
 
-        root.Generate();
-        EngineLoop.RunEditModeFrame(0.1f);
+        EngineLoop.RunEditModeFrame(0.1f, root.Generate);
 
         var lengths = new[] { 5f, 6f, 3f };
         for (int i = 0; i < 3; i++)
@@ -116,6 +115,31 @@ public class SceneComponentTests : SceneTest
         Assert.Same(old, kids[0].GetComponent<BoxCollider>());
         Assert.Null(kids[3].GetComponent<BoxCollider>());
         Assert.Null(kids[3].GetComponent<NavMeshObstacle>());
+        Assert.Empty(EngineLoop.Logs);
+    }
+
+    [Fact]
+    public void GenerateWithTwoChildrenClearsTheEndPointInEditAndPlayMode()
+    {
+        var root = new GameObject("walls").AddComponent<GeneratePolygonWalls>();
+        var kids = new[] { Vector3.zero, new Vector3(6, 0, 0), new Vector3(6, 0, 8) }.Select(p =>
+        {
+            var t = new GameObject("p").transform;
+            t.SetParent(root.transform);
+            t.position = p;
+            return t;
+        }).ToList();
+        EngineLoop.RunEditModeFrame(0.1f, root.Generate);
+        EngineLoop.RunEditModeFrame(0.1f, () => Object.DestroyImmediate(kids[2].gameObject));
+        foreach (var run in new System.Action[] { () => EngineLoop.RunEditModeFrame(0.1f, root.Generate), root.Generate })
+        {
+            run();
+            var box = kids[0].GetComponent<BoxCollider>();
+            Assert.True(box.size == new Vector3(0.001f, 5, 6) && box.center == new Vector3(-0.0005f, 2.5f, 3));
+            Assert.True(kids[1].GetComponent<BoxCollider>() == null && kids[1].GetComponent<NavMeshObstacle>() == null);
+            Assert.Empty(EngineLoop.Logs);
+            kids[1].gameObject.AddComponent<BoxCollider>();
+        }
     }
 
     static (LightmapDataController, Renderer[]) LightmapScene()

@@ -85,7 +85,7 @@ namespace Tests
         public void UITextOutlineGrowsTheQuadAndRebuildsWhenTheTransformChanges()
         {
             var image = Add<Image>("label");
-            image.gameObject.AddComponent<UITextOutline>();
+            var outline = image.gameObject.AddComponent<UITextOutline>();
             EngineLoop.RunFrame(Dt);
             Assert.Equal(6, image.BuiltVertices.Count);
             foreach (var v in image.BuiltVertices)
@@ -104,6 +104,11 @@ namespace Tests
             image.transform.localPosition = new Vector3(5, 0, 0);
             EngineLoop.RunFrame(Dt);
             Assert.Equal(built + 1, image.RebuildCount);
+            // It has no IsActive check, so a disabled outline still outlines.
+            outline.enabled = false;
+            EngineLoop.RunFrame(Dt);
+            Assert.Equal(built + 2, image.RebuildCount);
+            Assert.Equal(51.5f, image.BuiltVertices.Max(v => v.position.x), 3);
         }
 
         [Fact]

@@ -44,11 +44,14 @@ namespace UnityEngine
             for (int i = 0; i < count; i++) RunFrame(deltaTime);
         }
 
-        /// <summary>Runs one frame in edit mode: only behaviours marked ExecuteInEditMode get their calls.</summary>
-        public static void RunEditModeFrame(float deltaTime)
+        /// <summary>
+        /// Runs one frame in edit mode: only behaviours marked ExecuteInEditMode get their calls. The
+        /// editor's own call (a context-menu item, say), if given, runs first in that frame.
+        /// </summary>
+        public static void RunEditModeFrame(float deltaTime, Action editorCall = null)
         {
             s_EditMode = true;
-            try { Step(deltaTime); } finally { s_EditMode = false; }
+            try { editorCall?.Invoke(); Step(deltaTime); } finally { s_EditMode = false; }
         }
 
         /// <summary>The editor's scene-view pass: OnDrawGizmos on every behaviour, OnDrawGizmosSelected on the selected object.</summary>

@@ -3,7 +3,6 @@
 // bind poses, triangles per submesh) with the engine's Get/Set calls and CombineMeshes.
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.Linq;
 
 namespace UnityEngine
@@ -122,9 +121,9 @@ namespace UnityEngine
         /// Each instance adds all of its mesh's vertices with their channels (a channel some meshes
         /// lack is zero there, white for colours) and the triangles of its submesh, offset to the
         /// added vertices: all in one submesh when merging, else one submesh per instance. With
-        /// useMatrices the instance's transform moves positions, normals and tangents. Each mesh's
-        /// bind poses are appended once, when it first comes (its submeshes share them), and its bone
-        /// indices offset to where they start, so the bones list the meshes' bones in that order.
+        /// useMatrices the instance's transform moves positions, normals and tangents. Each instance
+        /// brings its own bones: its mesh's bind poses are appended and its bone indices offset past
+        /// all bind poses before it, so a mesh given once per submesh brings them once per submesh.
         /// </summary>
         public void CombineMeshes(CombineInstance[] combine, bool mergeSubMeshes = true, bool useMatrices = true)
         {
@@ -135,7 +134,6 @@ namespace UnityEngine
             var uvs = new[] { new List<Vector2>(), new List<Vector2>(), new List<Vector2>(), new List<Vector2>() };
             var weights = new List<BoneWeight>();
             var poses = new List<Matrix4x4>();
-            var poseStarts = new Dictionary<Mesh, int>();
             var subMeshes = new List<int[]>();
             var merged = new List<int>();
             var meshes = combine.Select(c => c.mesh).Where(m => m != null).ToList();
@@ -150,11 +148,8 @@ namespace UnityEngine
                 int offset = verts.Count, n = m.vertexCount;
                 var matrix = ci.transform;
                 var normalMatrix = matrix.inverse.transpose;
-                if (!poseStarts.TryGetValue(m, out int poseStart))
-                {
-                    poseStarts[m] = poseStart = poses.Count;
-                    poses.AddRange(m.m_Bindposes);
-                }
+                int poseStart = poses.Count;
+                poses.AddRange(m.m_Bindposes);
                 for (int v = 0; v < n; v++)
                 {
                     verts.Add(useMatrices ? matrix.MultiplyPoint3x4(m.m_Vertices[v]) : m.m_Vertices[v]);
@@ -261,10 +256,5 @@ namespace UnityEngine
         public override int GetHashCode() => HashCode.Combine(boneIndex0, boneIndex1, boneIndex2, boneIndex3, weight0, weight1, weight2, weight3);
         public static bool operator ==(BoneWeight a, BoneWeight b) => a.Equals(b);
         public static bool operator !=(BoneWeight a, BoneWeight b) => !a.Equals(b);
-
-        /// <summary>Each bone index with its weight, as the mesh dump prints them.</summary>
-        public override string ToString() => string.Format(CultureInfo.InvariantCulture,
-            "({0}:{1:F3}, {2}:{3:F3}, {4}:{5:F3}, {6}:{7:F3})",
-            boneIndex0, weight0, boneIndex1, weight1, boneIndex2, weight2, boneIndex3, weight3);
     }
 }

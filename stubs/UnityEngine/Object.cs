@@ -30,9 +30,14 @@ namespace UnityEngine
         public static bool operator !=(Object a, Object b) { return !(a == b); }
         public static implicit operator bool(Object o) { return !IsNull(o); }
 
-        /// <summary>Takes effect at the end of the frame (or after t seconds), as in Unity.</summary>
+        /// <summary>Takes effect at the end of the frame (or after t seconds), as in Unity; refused in edit mode.</summary>
         public static void Destroy(Object obj, float t = 0f)
         {
+            if (!Application.isPlaying)
+            {
+                Debug.LogError("Destroy may not be called from edit mode! Use DestroyImmediate instead.");
+                return;
+            }
             if (IsNull(obj) || RefusedTransform(obj)) return;
             EngineLoop.QueueDestroy(obj, Time.time + t);
         }

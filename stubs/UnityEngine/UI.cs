@@ -173,8 +173,8 @@ namespace UnityEngine.UI
             var vh = new VertexHelper();
             var r = rectTransform.rect;
             if (r.width >= 0f && r.height >= 0f) OnPopulateMesh(vh);
-            foreach (var effect in GetComponents<BaseMeshEffect>())
-                if (effect.isActiveAndEnabled) effect.ModifyMesh(vh);
+            // Every mesh effect on the object, enabled or not: each checks IsActive() itself.
+            foreach (var effect in GetComponents<BaseMeshEffect>()) effect.ModifyMesh(vh);
             vh.CopyTo(m_BuiltVertices, m_BuiltIndices);
             RebuildCount++;
         }
