@@ -248,10 +248,11 @@ public class ShadowTrailEffectTests : SceneTest
         Near(new Vector3(0, 0, -5), mesh.vertices[0]);
         Near(new Vector3(2, 1, -5), mesh.vertices[5]);
         Assert.Equal(new[] { 0, 1, 2, 2, 1, 3, 2, 3, 4, 4, 3, 5 }, mesh.triangles);
-        Assert.Equal(trail.m_StartColor, mesh.colors[0]);
-        // at t 0.25 the sections made at 0.125 and 0.1875 are half and a quarter of their life old
+        // at t 0.25 the sections made at 0.0625 and 0.125 are 3/4 and half of their life old; the newest keeps the start colour
+        Assert.Equal(Color.Lerp(trail.m_StartColor, trail.m_EndColor, 0.75f), mesh.colors[0]);
         Assert.Equal(Color.Lerp(trail.m_StartColor, trail.m_EndColor, 0.5f), mesh.colors[3]);
-        Assert.Equal(new Vector2(0.25f, 1), mesh.uv[5]);
+        Assert.Equal(trail.m_StartColor, mesh.colors[4]);
+        Assert.Equal(new Vector2(0, 1), mesh.uv[5]);
     }
 
     [Fact]
@@ -298,7 +299,7 @@ public class ShadowTrailEffectTests : SceneTest
         trail.m_IsBindAnimationClip = true;
         trail.m_IsEmit = true;
         trail.m_EmitClipNameL = new List<string> { "lost", "attack", "skill" };
-        trail.m_EmitClipLayerL = new List<int> { 0, 1, 2 };
+        trail.m_EmitClipLayerL = new List<int> { 0, 1, 1 };
         trail.m_EmitStartFrameL = new List<int> { 0, 6, 20 };
         trail.m_EmitEndFrameL = new List<int> { 30, 15, 30 };
         animator.CrossFade("idle", 0, 1, 0.3f);
@@ -312,6 +313,10 @@ public class ShadowTrailEffectTests : SceneTest
             EngineLoop.RunFrame(Dt);
             Assert.Equal(emits, trail.m_IsEmit);
         }
+        // A later entry on a layer already checked is tested too.
+        animator.CrossFade("skill", 0, 1, 0.8f);
+        EngineLoop.RunFrame(Dt);
+        Assert.True(trail.m_IsEmit);
     }
 
     static EffectBind Effect(out ParticleSystem ps, out Animation anim)
@@ -352,10 +357,15 @@ public class ShadowTrailEffectTests : SceneTest
         Near(new Vector3(4, 3, 0), bind.transform.position);
         Assert.False(bind.isEnd);
         EngineLoop.RunFrame(0.125f);
-        Assert.True(bind.isEnd);
         hand.position = Vector3.zero;
         EngineLoop.RunFrame(0.125f);
         Near(new Vector3(4, 3, 0), bind.transform.position);
+        // Played again, it restarts after its delay and follows the bone where it is now.
+        ps.Stop();
+        play.Play("attack");
+        EngineLoop.RunFrames(2, 0.125f);
+        Assert.True(ps.isPlaying);
+        Near(Vector3.up, bind.transform.position);
     }
 
     [Fact]

@@ -201,7 +201,7 @@ namespace Tests
         }
 
         [Fact]
-        public void DeadZoneEdgeRingEdgeDiagonalClampAndBadRadii()
+        public void DeadZoneEdgeRingEdgeDiagonalClampAndBadRadiiOrImages()
         {
             var b = Make(Mode.FollowFixedPointJoystick);
             var p = Pointer(0, 0);
@@ -219,6 +219,11 @@ namespace Tests
             Drag(p, 300, 0);
             Expect("begin", "inner (1.00, 0.00) 0.00");
             Assert.Contains(EngineLoop.Logs, l => l.Key == LogType.Error && l.Value.Contains("核心圈 >= 最外圈"));
+
+            // A missing image is reported under the mode's own name.
+            Ui("Bare", Canvas()).gameObject.AddComponent<AdvancedButton>().Mode = Mode.FollowFixedPointJoystick;
+            EngineLoop.RunFrame(0.1f);
+            Assert.Contains(EngineLoop.Logs, l => l.Key == LogType.Error && l.Value == "FollowFixedPointJoystick 模式下背景，中心圆的图都不能为空");
         }
 
         EnchancedButton MakeEnchanced()

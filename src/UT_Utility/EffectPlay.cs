@@ -60,7 +60,7 @@ namespace UT_Utility
 		{
 			// Only the bind started by the last successful Play is refreshed; the Refesh spelling
 			// is the EffectBind member name.
-			if(m_effectBind!=null && !m_effectBind.isEnd)
+			if(m_effectBind!=null)
 				m_effectBind.Refesh();
 		}
 		

@@ -157,29 +157,24 @@ namespace Plugins.MobaEditor.Scripts.Effect
 
             var findLayer = -1;
 
-            m_foundLayerL.Clear();
             for (var i = 0; i < m_EmitClipNameL.Count; i++)
             {
                 var name = m_EmitClipNameL[i];
                 var layer = m_EmitClipLayerL[i];
-                // Each layer is queried only once, and the first matching entry index wins. Later
-                // entries on a layer that was already checked are never tested.
-                if (i == 0 || !m_foundLayerL.Contains(layer))
+                // Each entry is tested against the clips now playing on its own layer, and the
+                // first matching entry index wins.
+                var clipInfoA = m_CurrentAnimator.GetCurrentAnimatorClipInfo(layer);
+                foreach (var clipInfo in clipInfoA)
                 {
-                    m_foundLayerL.Add(layer);
-                    var clipInfoA = m_CurrentAnimator.GetCurrentAnimatorClipInfo(layer);
-                    foreach (var clipInfo in clipInfoA)
+                    if (clipInfo.clip.name == name)
                     {
-                        if (clipInfo.clip.name == name)
-                        {
-                            findLayer = i;
-                            break;
-                        }
-                    }
-                    if (findLayer >= 0)
-                    {
+                        findLayer = i;
                         break;
                     }
+                }
+                if (findLayer >= 0)
+                {
+                    break;
                 }
             }
 
@@ -334,10 +329,10 @@ namespace Plugins.MobaEditor.Scripts.Effect
                 var section = actualSectionL[i];
 
                 var time = 0.0f;
-                if (i != 0)
+                if (i != actualSectionL.Count - 1)
                 {
-                    // The first section stays at 0, which keeps the start colour. Others fade with
-                    // age. Example: lifetime 0.25 and age 0.1 give 0.4.
+                    // The newest section, the last, stays at 0, which keeps the start colour. Others
+                    // fade with age. Example: lifetime 0.25 and age 0.1 give 0.4.
                     time = Mathf.Clamp01((currentTime - section.CreateTime) / m_LifeTime);
                 }
 

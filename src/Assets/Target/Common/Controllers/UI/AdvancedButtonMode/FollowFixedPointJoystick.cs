@@ -63,7 +63,7 @@ namespace Assets.Target.Common.Controllers.UI.AdvancedButtonMode
             // 检查
             if (BgEnableRT == null || BgPointRT == null || DragInsideRT == null || DragOutsideRT == null)
             {
-                Debug.LogError("FollowJoystick 模式下背景，中心圆的图都不能为空");
+                Debug.LogError("FollowFixedPointJoystick 模式下背景，中心圆的图都不能为空");
                 return;
             }
 
