@@ -155,7 +155,7 @@ namespace Tests
         [Fact]
         public void CloneCopiesTheRendererOntoBonesFoundByName()
         {
-            var own = Skeleton("own", "hip", "spine", "tail").GetComponentsInChildren<Transform>();
+            var own = Skeleton("own", "hip", "tail", "spine").GetComponentsInChildren<Transform>();
             var boneRoot = Skeleton("boneRoot", "hip", "spine").GetComponentsInChildren<Transform>();
             Material a0 = Mat("a0", 64), a1 = Mat("a1", 64);
             var mesh = Skinned(4, new[] { 0, 1, 2 }, new[] { 2, 1, 3 });
@@ -165,8 +165,8 @@ namespace Tests
             SkinnedMeshCombiner.Shared.CloneSkinnedMeshRenderer(r, target, boneRoot[0]);
 
             var clone = target.GetComponent<SkinnedMeshRenderer>();
-            // "tail" has no transform under boneRoot and is skipped.
-            Assert.Equal(new[] { boneRoot[1], boneRoot[2] }, clone.bones);
+            // "tail" has no transform under boneRoot; its slot stays empty so "spine" keeps its index.
+            Assert.Equal(new[] { boneRoot[1], null, boneRoot[2] }, clone.bones);
             Assert.Contains(EngineLoop.Logs, l => l.Key == LogType.Warning && l.Value == "Bone [tail] not support");
             Assert.Same(boneRoot[1], clone.rootBone);
             Assert.Equal("CombinedMesh", clone.sharedMesh.name);
@@ -174,6 +174,33 @@ namespace Tests
             Assert.Equal("CombinedMaterial", Assert.Single(clone.sharedMaterials).name);
             Assert.Same(mesh, r.sharedMesh);
             Assert.Equal(new[] { a0, a1 }, r.sharedMaterials);
+        }
+
+        [Fact]
+        public void CombineLeavesInactivePartsOutAndGivesUntexturedSubmeshesAWhiteRect()
+        {
+            var source = Node("source");
+            var bones = Skeleton("boneRoot", "hip").GetComponentsInChildren<Transform>();
+            var rt = new Material(new Shader("Skin")) { mainTexture = new RenderTexture(64, 64, 0) };
+            var b = Mat("b", 64);
+            Mesh meshA = Skinned(3, new[] { 0, 1, 2 }), meshB = Skinned(4, new[] { 0, 1, 2 });
+            Renderer(Node("A", source), meshA, bones, rt);
+            Renderer(Node("B", source), meshB, bones, b);
+            Renderer(Node("C", source), Skinned(5, new[] { 0, 1, 2 }), bones, b).gameObject.SetActive(false);
+            var white = Texture2D.whiteTexture;
+            var tex = (Texture2D)b.mainTexture;
+
+            var mesh = SkinnedMeshCombiner.Shared.Combine(source, bones[0], false).Mesh;
+
+            var rects = new Texture2D(1, 1).PackTextures(new[] { white, tex }, 0);
+            Assert.Equal(meshA.uv.Select(uv => InRect(rects[0], uv)).Concat(meshB.uv.Select(uv => InRect(rects[1], uv))), mesh.uv);
+
+            var go = new GameObject("body");
+            var m = Skinned(4, new[] { 0, 1, 2 }, new[] { 2, 1, 3 });
+            var r = Renderer(go.transform, m, new[] { go.transform }, b, new Material(new Shader("Skin")));
+            SkinnedMeshCombiner.Shared.CombineMaterialsForSubMeshes(r);
+            rects = new Texture2D(1, 1).PackTextures(new[] { tex, white }, 0);
+            Assert.Equal(new[] { 2, 1, 3 }.Select(i => InRect(rects[1], m.uv[i])), r.sharedMesh.uv.Skip(3));
         }
 
         [Fact]

@@ -63,6 +63,9 @@ namespace Tests
             Assert.True(File.Exists(dst + "a.png"));
             Assert.True(File.Exists(dst + "keep/deep/c.txt"));
             Assert.False(Directory.Exists(dst + "skip"));
+            File.WriteAllText(src + "a.png", "a2");
+            FileExtension.CopyFolder(src, dst, "skip");
+            Assert.Equal("a2", File.ReadAllText(dst + "a.png"));
 
             FileExtension.CleanFolder(dst);
             Assert.True(Directory.Exists(dst));

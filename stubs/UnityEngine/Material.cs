@@ -128,6 +128,9 @@ namespace UnityEngine
 
         public TextureFormat format { get; private set; }
 
+        /// <summary>The engine's built-in 4x4 white texture, the same object on every get.</summary>
+        public static Texture2D whiteTexture { get; } = new Texture2D(4, 4, TextureFormat.RGBA32, false) { name = "UnityWhite" };
+
         /// <summary>
         /// Lays the textures out on shelves (tallest first, padding between them) in the smallest
         /// power-of-two atlas that holds them, no larger than maximumAtlasSize either way, halving

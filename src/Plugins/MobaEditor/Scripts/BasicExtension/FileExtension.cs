@@ -195,7 +195,7 @@ namespace Plugins.MobaEditor.Scripts.BasicExtension
             {
                 string file = fileName.Replace('\\', '/');
                 string fileNamePart = file.Substring(file.LastIndexOf('/') + 1);
-                File.Copy(file, dstFolder + fileNamePart);
+                File.Copy(file, dstFolder + fileNamePart, true);
             }
         }
     }

@@ -65,7 +65,8 @@ namespace Assets.Plugins.MobaEditor.Scripts.MeshHelper
 
         /// <summary>
         /// Returns the cached writer unless forceCreateNew is set. Otherwise it opens a file named
-        /// after the category and replaces the mapping entry.
+        /// after the category for appending, so a folder reused within one second keeps its lines,
+        /// and replaces the mapping entry.
         /// </summary>
         private StreamWriter getWrtierForCategory(LoggerCategory category, bool forceCreateNew = false)
         {
@@ -85,7 +86,7 @@ namespace Assets.Plugins.MobaEditor.Scripts.MeshHelper
             {
                 this.mCategoryStreamMapping.Remove(category);
                 var folder = Path.Combine(this.ensureGetSyncLoggerFileRoot(), category.ToString());
-                ret = new StreamWriter(folder);
+                ret = new StreamWriter(folder, true);
                 // Each line reaches the file as soon as it is written, without waiting for Reset
                 // to close the writer.
                 ret.AutoFlush = true;
@@ -110,8 +111,8 @@ namespace Assets.Plugins.MobaEditor.Scripts.MeshHelper
         }
 
         /// <summary>
-        /// Closes every writer. The next LogFormat opens fresh files under a new timestamped
-        /// folder.
+        /// Closes every writer. The next LogFormat opens files under a new timestamped folder, or
+        /// appends to the same one within the same second.
         /// </summary>
         public void Reset()
         {

@@ -100,8 +100,8 @@ namespace Assets.Plugins.MobaEditor.Scripts.MeshHelper
         }
 
         /// <summary>
-        /// A bone with no same-named transform under boneRoot is skipped with a warning. The result
-        /// is then shorter than r.bones, and each later entry moves down one index.
+        /// A bone with no same-named transform under boneRoot is left null with a warning, so every
+        /// entry keeps the index of its bone in r.bones.
         /// </summary>
         private void ProcessBones()
         {
@@ -117,6 +117,7 @@ namespace Assets.Plugins.MobaEditor.Scripts.MeshHelper
                     }
                     else
                     {
+                        this.mBones.Add(null);
                         Debug.LogWarning(string.Format("Bone [{0}] not support", bone.name));
                     }
                 }
@@ -124,26 +125,19 @@ namespace Assets.Plugins.MobaEditor.Scripts.MeshHelper
         }
 
         /// <summary>
-        /// Only Texture2D main textures are collected. A material without one adds no entry, so
-        /// atlas rects follow this list rather than the material order.
+        /// One texture per submesh, in the order of the vertex markers, so atlas rects follow the
+        /// submeshes. A submesh without a material or a Texture2D main texture takes a white one.
         /// </summary>
         private void ProcessTextures()
         {
             this.mTextures.Clear();
             foreach (var r in this.mRenderers)
             {
-                foreach (var m in r.sharedMaterials)
+                var materials = r.sharedMaterials;
+                for (var i = 0; i < r.sharedMesh.subMeshCount; ++i)
                 {
-                    if (null == m.mainTexture)
-                    {
-                        continue;
-                    }
-
-                    var t2d = m.mainTexture as Texture2D;
-                    if (null != t2d)
-                    {
-                        this.mTextures.Add(t2d);
-                    }
+                    var t2d = i < materials.Length && null != materials[i] ? materials[i].mainTexture as Texture2D : null;
+                    this.mTextures.Add(null != t2d ? t2d : Texture2D.whiteTexture);
                 }
             }
         }
@@ -182,10 +176,10 @@ namespace Assets.Plugins.MobaEditor.Scripts.MeshHelper
         private CombineResult CombineMeshAndTexture()
         {
             // The atlas reuses the format of the first renderer's main texture, or RGBA32 when it
-            // has none.
+            // is no Texture2D.
             var originMaterial = this.mRenderers[0].sharedMaterial;
             var format = TextureFormat.RGBA32;
-            if (null != originMaterial && null != originMaterial.mainTexture)
+            if (null != originMaterial && originMaterial.mainTexture is Texture2D)
             {
                 format = (originMaterial.mainTexture as Texture2D).format;
             }
@@ -353,8 +347,9 @@ namespace Assets.Plugins.MobaEditor.Scripts.MeshHelper
         {
             this.Reset();
 
-            // Every SkinnedMeshRenderer under combineSource is collected, inactive ones included.
-            var smrs = combineSource.GetComponentsInChildren<SkinnedMeshRenderer>(true);
+            // Every SkinnedMeshRenderer under combineSource is collected, inactive ones only with
+            // includeInactive.
+            var smrs = combineSource.GetComponentsInChildren<SkinnedMeshRenderer>(includeInactive);
             foreach (var smr in smrs)
             {
                 this.AddSkinedMeshRender(smr);
@@ -383,12 +378,15 @@ namespace Assets.Plugins.MobaEditor.Scripts.MeshHelper
             for (var i = 0; i < subMeshCount; ++i)
             {
                 var subMaterial = sourceRenderer.sharedMaterials[i];
-                this.mTextures.Add(subMaterial.mainTexture as Texture2D);
+                // A material without a Texture2D main texture takes a white one, keeping rect i for
+                // submesh i.
+                var t2d = subMaterial.mainTexture as Texture2D;
+                this.mTextures.Add(null != t2d ? t2d : Texture2D.whiteTexture);
             }
             
             var originMaterial = sourceRenderer.sharedMaterials[0];
             var format = TextureFormat.RGBA32;
-            if (null != originMaterial && null != originMaterial.mainTexture)
+            if (null != originMaterial && originMaterial.mainTexture is Texture2D)
             {
                 format = (originMaterial.mainTexture as Texture2D).format;
             }
