@@ -5,10 +5,10 @@ public class DragableObject : MonoBehaviour, IDragHandler, IPointerDownHandler, 
 	
 	public void OnDrag (PointerEventData eventData)
 	{
-		// Only y follows the pointer, taken from Input.mousePosition in screen pixels; x and z
-		// keep their local values.
+		// Only y follows the pointer: Input.mousePosition taken into the parent's space (on an
+		// overlay canvas a screen point is a world point); x and z keep their local values.
 		Vector3 screenPosition = transform.localPosition;
-		screenPosition.y = Input.mousePosition.y;
+		screenPosition.y = transform.parent.InverseTransformPoint(Input.mousePosition).y;
 		transform.localPosition = screenPosition;
 	}
 

@@ -14,8 +14,8 @@ public class VerticalGradient : BaseMeshEffect
         }
 
         int count = vh.currentVertCount;
-        float bottomY = 0;
-        float topY = 0;
+        float bottomY = float.MaxValue;
+        float topY = float.MinValue;
         UIVertex vertex = new UIVertex();
         for (int i = 0; i < count; i++)
         {
@@ -25,7 +25,7 @@ public class VerticalGradient : BaseMeshEffect
             {
                 bottomY = y;
             }
-            else if (y > topY)
+            if (y > topY)
             {
                 topY = y;
             }

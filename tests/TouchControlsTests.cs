@@ -35,7 +35,7 @@ namespace Tests
         static Transform Canvas() { return new GameObject("Canvas", typeof(RectTransform)).AddComponent<Canvas>().transform; }
 
         /// <summary>An AdvancedButton (core 20) whose fields are set while inactive, then started by the first frame.</summary>
-        AdvancedButton Make(Mode mode, float range = 100, float ox = 0, float oy = 0)
+        AdvancedButton Make(Mode mode, float range = 100, float ox = 0, float oy = 0, bool enable = true)
         {
             var area = Ui("Area", Canvas());
             var go = Ui("Button", area).gameObject;
@@ -51,6 +51,7 @@ namespace Tests
             b.OnEndDragEvent.AddListener(v => log.Add("end " + v));
             b.OnAxisEvent.AddListener((a, s) => log.Add("axis " + a + " " + s.ToString("0.00")));
             b.OnInnerAxisEvent.AddListener((a, s) => log.Add("inner " + a + " " + s.ToString("0.00")));
+            if (!enable) b.IsEnable = false;
             go.SetActive(true);
             EngineLoop.RunFrame(0.1f);
             return b;
@@ -198,6 +199,19 @@ namespace Tests
             b.IsEnable = true;
             b.OnBeginDrag(p); Drag(p, 60, 0); b.OnPointerClick(p);
             Expect("begin", "axis (1.00, 0.00) 0.50", "click");
+
+            // Disabled while held and dragged: the release still ends both.
+            b.PressOnce = false;
+            b.OnPressEvent.AddListener(() => log.Add("press"));
+            b.OnPointerDown(p);
+            b.IsEnable = false;
+            b.OnEndDrag(p); b.OnPointerUp(p);
+            EngineLoop.RunFrames(5, 0.1f);
+            Expect("down", "end (60.00, 0.00)", "up");
+            Assert.False(On(b.DragInsideRT));
+
+            b = Make(Mode.Button, enable: false);
+            Assert.False(b.IsEnable || On(b.BgEnableRT));
         }
 
         [Fact]
@@ -314,6 +328,11 @@ namespace Tests
             Assert.Equal("(0.95, 0.95, 0.95)", d.transform.localScale.ToString());
             d.OnDrag(p);
             Assert.Equal("(40.00, 300.00, 5.00)", d.transform.localPosition.ToString());
+            var panel = Ui("Panel", Canvas());
+            panel.localPosition = new Vector3(0, 100, 0); panel.localScale = new Vector3(2, 2, 2);
+            d.transform.SetParent(panel, false);
+            d.OnDrag(p);
+            Assert.Equal("(40.00, 100.00, 5.00)", d.transform.localPosition.ToString());
             d.OnPointerUp(p);
             Assert.Equal("(1.00, 1.00, 1.00)", d.transform.localScale.ToString());
         }

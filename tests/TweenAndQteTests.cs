@@ -189,7 +189,7 @@ namespace Tests
             Assert.Contains("3/5", Assert.Single(EngineLoop.Logs, l => l.Key == LogType.Error).Value);
             Assert.Equal(3, begun);
             Assert.Equal(new[] { 0, 1, 2 }, itemsDone);
-            Assert.Equal(0, completed);
+            Assert.Equal(1, completed);
 
             fx.Play(3, null, itemsDone.Add, () => completed++);
             RunTo(2.5f);
@@ -198,7 +198,7 @@ namespace Tests
             RunTo(4f);
             Assert.All(Items(fx), i => Assert.Equal(Parked, i.position));
             Assert.Equal(3, itemsDone.Count);
-            Assert.Equal(0, completed);
+            Assert.Equal(1, completed);
 
             // Destroying the effect destroys its pooled items with it.
             var items = Items(fx);

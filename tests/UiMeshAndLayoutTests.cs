@@ -73,6 +73,11 @@ namespace Tests
             var v = new UIVertex();
             vh.PopulateUIVertex(ref v, 1);
             Assert.Equal(new Color32(63, 63, 63, 255), v.color);
+            vh = new VertexHelper();
+            foreach (var y in new[] { 10f, 20f, 30f }) vh.AddVert(new Vector3(0, y), Color.red, Vector2.zero);
+            gradient.ModifyMesh(vh);
+            vh.PopulateUIVertex(ref v, 0);
+            Assert.Equal(new Color32(0, 0, 0, 255), v.color);
 
             gradient.enabled = false;
             vh.SetUIVertex(new UIVertex { color = Color.red }, 1);
@@ -266,6 +271,17 @@ namespace Tests
             circle.UpdateLayout();
             Assert.Equal(Vector3.one, kids[7].localScale);
             Near(OnArc(30 + 7 * 0.4685f * Mathf.Rad2Deg), kids[7].anchoredPosition, 0.05f);
+        }
+
+        [Fact]
+        public void QuarterCircleLayoutSpansNinetyDegreesFromNinetyDownToZero()
+        {
+            var circle = Add<QuarterCircleLayout>("skills");
+            foreach (var f in new[] { ("mLayoutStartDegreeAngle", 90f), ("mLayoutEndDegreeAngle", 0f) })
+                typeof(QuarterCircleLayout).GetField(f.Item1, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(circle, f.Item2);
+            var kids = Children(circle, 4);
+            circle.UpdateLayout();
+            for (int i = 0; i < 4; i++) Near(OnArc(90 - 22.5f * i), kids[i].anchoredPosition, 0.01f);
         }
 
         [Fact]

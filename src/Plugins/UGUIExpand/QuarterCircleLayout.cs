@@ -40,11 +40,12 @@ namespace Plugins.UGUIExpand
             mLayoutStartRadAngle = Mathf.Deg2Rad * mLayoutStartDegreeAngle;
             mLayoutEndRadAngle = Mathf.Deg2Rad * mLayoutEndDegreeAngle;
             // With direction 1 the span runs clockwise from start round to end: start 30, end 270
-            // gives 30 + 360 - 270 = 120 degrees; otherwise it is 270 - 30 = 240.
+            // gives 360 - 240 = 120 degrees, start 90, end 0 gives 90, equal angles a full circle;
+            // otherwise it runs counterclockwise, 240 and 270 degrees.
             if (mLayoutReverseWiseDirection == 1)
-                mLayoutRadAngles = Mathf.Abs(mLayoutStartRadAngle + 2 * Mathf.PI - mLayoutEndRadAngle);
+                mLayoutRadAngles = 2 * Mathf.PI - (mLayoutEndRadAngle - mLayoutStartRadAngle + 2 * Mathf.PI) % (2 * Mathf.PI);
             else
-                mLayoutRadAngles = Mathf.Abs(mLayoutEndRadAngle - mLayoutStartRadAngle);
+                mLayoutRadAngles = (mLayoutEndRadAngle - mLayoutStartRadAngle + 2 * Mathf.PI) % (2 * Mathf.PI);
             mLayoutRadAngles = Mathf.Abs(mLayoutRadAngles);
 
             mInitPosition = new Vector2(mLayoutRadius, 0);

@@ -153,14 +153,12 @@ namespace Assets.Target.Common.Controllers.UI
             }
             set
             {
-                // Before Start, mModeController is null, so only the CanvasGroup gets the value
-                // and the getter still returns false.
-                if (mModeController != null)
-                    mModeController.IsEnable = value;
-                // Calling Start here can build the mode controller early; its Reset then sets
-                // IsEnable back to true on the controller.
+                // Before Start, calling Start here builds the mode controller early, so it gets
+                // the value too; Unity's own Start later keeps it.
                 if (mCanvasGroup == null)
                     Start();
+                if (mModeController != null)
+                    mModeController.IsEnable = value;
                 mCanvasGroup.interactable = value;
                 mCanvasGroup.blocksRaycasts = value;
             }
@@ -293,6 +291,9 @@ namespace Assets.Target.Common.Controllers.UI
         {
             base.Start();
 
+            // Set by IsEnable when it ran this Start early; the rebuilt controller keeps it.
+            bool wIsEnable = mModeController == null || mModeController.IsEnable;
+
             // 初始化 mModeController
             mCanvasGroup = GetComponent<CanvasGroup>();
 
@@ -396,6 +397,8 @@ namespace Assets.Target.Common.Controllers.UI
             // Reset checks the required images and enables the controller; a missing image only
             // logs an error and leaves the visuals unset.
             mModeController.Reset();
+            if (!wIsEnable)
+                mModeController.IsEnable = false;
         }
 
         private void Update()
@@ -408,9 +411,10 @@ namespace Assets.Target.Common.Controllers.UI
 
         /// <summary>
         /// Gate shared by all pointer handlers: the component must be active, the input must be the
-        /// left or primary touch button, and the controller must be enabled.
+        /// left or primary touch button, and the controller must be enabled unless the handler
+        /// releases a press or drag begun before IsEnable went false.
         /// </summary>
-        private bool checkLimit(PointerEventData eventData)
+        private bool checkLimit(PointerEventData eventData, bool releasing = false)
         {
             if (!IsActive())
                 return false;
@@ -418,7 +422,7 @@ namespace Assets.Target.Common.Controllers.UI
             if (PointerEventData.InputButton.Left != eventData.button)
                 return false;
 
-            if (!IsEnable)
+            if (!IsEnable && !releasing)
                 return false;
 
             return true;
@@ -456,7 +460,7 @@ namespace Assets.Target.Common.Controllers.UI
         }
         public void OnPointerUp(PointerEventData eventData)
         {
-            if (!checkLimit(eventData))
+            if (!checkLimit(eventData, true))
                 return;
 
             // 业务响应
@@ -465,9 +469,10 @@ namespace Assets.Target.Common.Controllers.UI
             // 取消响应
             mIsPress = false;
 
-            // This handler returns early when IsEnable is false, so disabling while held leaves
-            // mIsPress set; ResetButton clears it unconditionally.
-            mModeController.OnPointerUp();
+            // A disabled controller has already put its images back; its OnPointerUp would show
+            // the inner circle again.
+            if (IsEnable)
+                mModeController.OnPointerUp();
         }
 
         private void onPressUpdate()
@@ -506,7 +511,7 @@ namespace Assets.Target.Common.Controllers.UI
 
         public void OnEndDrag(PointerEventData eventData)
         {
-            if (!checkLimit(eventData))
+            if (!checkLimit(eventData, mAxisEventOnOff))
                 return;
 
             // 业务响应

@@ -261,12 +261,12 @@ namespace Plugins.MobaEditor.Scripts.UIExtensions.Effect
                     () =>
                     {
                         // onItemComplete receives the number of items finished before this one, 0
-                        // for the first. onComplete fires when the counter reaches
-                        // collectionCount; with a count of 0 no callback fires.
+                        // for the first. onComplete fires when the counter reaches the number of
+                        // items played, at most the pool's; with a count of 0 no callback fires.
                         if (null != onItemComplete) { onItemComplete(completeItemCounter); }
 
                         completeItemCounter++;
-                        if (completeItemCounter == collectionCount)
+                        if (completeItemCounter == Math.Min(collectionCount, mItemPool.Count))
                         {
                             if (null != onComplete) { onComplete(); }
                         }
