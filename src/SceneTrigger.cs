@@ -10,7 +10,7 @@ public class SceneTrigger : MonoBehaviour
     public SceneTriggerType triggerType;
     public bool InTrigger { get; private set; }
 
-    [HideInInspector]
+    [field: HideInInspector]
     public Collider TriggerCollider { get; private set; }
 
     // Use this for initialization

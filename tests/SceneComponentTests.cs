@@ -233,6 +233,10 @@ public class SceneComponentTests : SceneTest
         cam.transform.rotation = Quaternion.Euler(60, -20, 10);
         EngineLoop.RunEditModeFrame(0.1f);
         Assert.True(cam.transform.rotation == board.transform.rotation);
+        cam.tag = "Untagged";
+        EngineLoop.RunEditModeFrame(0.1f);
+        EngineLoop.RunFrame(0.1f);
+        Assert.True(cam.transform.rotation == board.transform.rotation);
     }
 
     [Fact]
