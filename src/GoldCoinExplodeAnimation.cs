@@ -71,7 +71,8 @@ public class GoldCoinExplodeAnimation : MonoBehaviour
 
 
             // Coins restart at the parent's origin so every burst starts from the center, even if
-            // a previous jump left them elsewhere.
+            // a previous jump left them elsewhere or is still running.
+            goldCoin.transform.DOKill();
             goldCoin.transform.localPosition = Vector3.zero;
             goldCoin.gameObject.SetActive(true);
 

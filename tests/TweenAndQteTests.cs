@@ -356,5 +356,21 @@ namespace Tests
             Assert.Equal((2, 2, "60"), QteOutcome(new Vector3(50, 200), new Vector3(200, 0))); // mostly up, right
             Assert.Equal((2, 2, "60"), QteOutcome(Vector3.zero, new Vector3(-50, -200))); // a tap, mostly down
         }
+
+        [Fact]
+        public void ASwipeAfterTheHitWhileThePromptShowsIsNoDodge()
+        {
+            var q = Qte();
+            EngineLoop.RunFrame(Dt);
+            q.StartQte();
+            RunTo(4.2f);
+            Assert.True(q.RightSliderGo.activeSelf);
+            Swipe(new Vector3(100, 100), new Vector3(300, 100));
+            RunTo(10.2f);
+            Assert.True(q.LeftSliderGo.activeSelf);
+            Swipe(new Vector3(300, 100), new Vector3(100, 100));
+            RunTo(12f);
+            Assert.Equal((2, 2, "60", 0), (q.PlayerAnimator.GetInteger("QteStage1"), q.PlayerAnimator.GetInteger("QteStage2"), q.HpText.text, q.PlayerDodgeAudio.PlayCount));
+        }
     }
 }

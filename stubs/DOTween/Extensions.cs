@@ -17,6 +17,9 @@ namespace DG.Tweening
 
     public static class ShortcutExtensions
     {
+        /// <summary>Kills the running tweens on this target where they are; returns how many.</summary>
+        public static int DOKill(this Component target) { return DOTween.Kill(target); }
+
         public static Tweener DOMove(this Transform target, Vector3 endValue, float duration)
         {
             return DOTween.Add(Tweener.Of(target, () => target.position, v => target.position = v, endValue, duration, Vector3.LerpUnclamped));

@@ -29,7 +29,7 @@ namespace DG.Tweening
         internal bool m_AutoKill = true;
         internal TweenCallback m_OnPlay, m_OnComplete;
         internal Sequence m_Owner;
-        readonly Object m_Target;
+        internal readonly Object m_Target;
         float m_DelayElapsed;
         bool m_Started, m_Completed, m_Killed;
 
@@ -198,6 +198,14 @@ namespace DG.Tweening
         }
 
         internal static void Detach(Tween t) { s_Tweens.Remove(t); }
+
+        /// <summary>Kills the running tweens on the target where they are (not those in a sequence); returns how many.</summary>
+        internal static int Kill(Object target)
+        {
+            var killed = s_Tweens.FindAll(t => !t.Killed && ReferenceEquals(t.m_Target, target));
+            foreach (var t in killed) t.Kill();
+            return killed.Count;
+        }
 
         static void Update(float deltaTime)
         {

@@ -73,6 +73,7 @@ namespace Plugins.MobaEditor.Scripts.Scene
 		private int _qteStage;
 		private bool _isSubHp;
 		private bool _isPlayedAudio;
+		private bool _isPrepareImpact;
 
 		private float _npcTimestamp;
 		private bool _isFirstEnterNpcStage;
@@ -169,13 +170,13 @@ namespace Plugins.MobaEditor.Scripts.Scene
 			}
 			if( CheckNpcTime( NpcQtePrepareTime ) )
 			{
-				// "Hit" and the stage integer are set on every frame after the prepare time, while
-				// the effect restarts only once per stage because of _isHit.
-				NpcAnimator.SetTrigger( "Hit" );
+				// The stage integer is set on every frame after the prepare time, while "Hit" is set
+				// and the effect restarts only once per stage because of _isHit.
 				NpcHitObjectAnimator.SetInteger( "QteStage1", 2 );
 				if( !_isHit )
 				{
 					_isHit = true;
+					NpcAnimator.SetTrigger( "Hit" );
 					HitNpcEffectGo.SetActive( false );
 					// Deactivating then activating restarts the effect even if it is still active
 					// from an earlier hit.
@@ -206,9 +207,10 @@ namespace Plugins.MobaEditor.Scripts.Scene
 				_isShowSlider = true;
 				ShowRightSlider( FirstQtePrepareTime );
 			}
-			if( !_isQteSuccess )
+			if( !_isQteSuccess && !_isSubHp )
 			{
-				// Once a swipe succeeds the result sticks; a later wrong swipe can't undo it.
+				// Once a swipe succeeds the result sticks; a later wrong swipe can't undo it. Once a
+				// miss has cost health, a later swipe can't turn it into a dodge either.
 				_isQteSuccess = CheckPlayerOperation( false );
 			}
 			if( _isQteSuccess )
@@ -278,7 +280,7 @@ namespace Plugins.MobaEditor.Scripts.Scene
 				// The second prompt asks for a left swipe, the first for a right one.
 				ShowLeftSlider( SecondQtePrepareTime );
 			}
-			if( !_isQteSuccess )
+			if( !_isQteSuccess && !_isSubHp )
 			{
 				_isQteSuccess = CheckPlayerOperation( true );
 			}
@@ -340,17 +342,18 @@ namespace Plugins.MobaEditor.Scripts.Scene
 			}
 			// The impact is not player-controlled: a wind-up at 70% of the prepare time, then a
 			// hit that always costs health.
-			if( CheckTime( OverHitPrepareTime * 0.7f ) )
+			if( CheckTime( OverHitPrepareTime * 0.7f ) && !_isPrepareImpact )
 			{
+				_isPrepareImpact = true;
 				PlayerAnimator.SetTrigger( "PrepareImpact" );
 			}
 			if( CheckTime( OverHitPrepareTime ) )
 			{
-				ThirdHitObjectAnimator.SetTrigger( "ImpactHited" );
-				PlayerAnimator.SetTrigger( "ImpactHited" );
 				if( !_isSubHp )
 				{
 					_isSubHp = true;
+					ThirdHitObjectAnimator.SetTrigger( "ImpactHited" );
+					PlayerAnimator.SetTrigger( "ImpactHited" );
 					HpImage.fillAmount = HpImage.fillAmount - 0.2f;
 					int hp = int.Parse( HpText.text );
 					HpText.text = ( hp - 20 ).ToString();
@@ -393,6 +396,7 @@ namespace Plugins.MobaEditor.Scripts.Scene
 			_isQteSuccess = false;
 			_qteStage = 0;
 			_isPlayedAudio = false;
+			_isPrepareImpact = false;
 			_isSubHp = false;
 		}
 
