@@ -41,6 +41,12 @@ public class ShadowContainer: MonoBehaviour
 		CopyCamera();
 	}
 
+	private void OnEnable()
+	{
+		// Clear gave the texture back on disable, so a re-enabled shadow takes one again.
+		CopyCamera();
+	}
+
 	private void Update()
 	{
 		UpdateCamera();
@@ -156,7 +162,6 @@ public class ShadowContainer: MonoBehaviour
 		if (textureOrginal != null)
 		{
 			RenderTexture.ReleaseTemporary(textureOrginal);
-			GameObject.DestroyImmediate(textureOrginal);
 			textureOrginal = null;
 		}
 		lookAt = null;

@@ -79,6 +79,7 @@ public class ShadowGenerator : MonoBehaviour
 
     float renderTime;
     float delta;
+    bool started;
 
     private float lightscalez = 1.0f;
     private float lightscalex = 1.0f;
@@ -221,6 +222,9 @@ public class ShadowGenerator : MonoBehaviour
                 ++count;
                     it = itNext;
             }
+            // Slots left by skipped entries are zeroed, so they draw nothing of an earlier frame.
+            System.Array.Clear(shadowVertexs, count * 4, shadowVertexs.Length - count * 4);
+            System.Array.Clear(shadowIndices, count * 6, shadowIndices.Length - count * 6);
             shadowMesh.mesh.Clear();
             
             shadowMesh.mesh.vertices = shadowVertexs;
@@ -229,8 +233,7 @@ public class ShadowGenerator : MonoBehaviour
     }
     /// <summary>
     /// Releases both command buffers and the render texture, and destroys every per-object
-    /// material. It also empties the shared static list, which affects every other generator as
-    /// well.
+    /// material. Of the shared static list, only this generator's DefaultRenderObj are taken out.
     /// </summary>
     private void Clear()
     {
@@ -242,7 +245,6 @@ public class ShadowGenerator : MonoBehaviour
         if (textureOrginal != null)
         {
             RenderTexture.ReleaseTemporary(textureOrginal);
-            DestroyImmediate(textureOrginal);
             textureOrginal = null;
         }
         if (shadowCommandBuffer != null)
@@ -250,11 +252,9 @@ public class ShadowGenerator : MonoBehaviour
             shadowCommandBuffer.Release();
             shadowCommandBuffer = null;
         }
-        if (Camera.main != null)
+        if (Camera.main != null && mainShadowCommandBuffer != null)
         {
-            // This removes every command buffer on the main camera, including any that were not
-            // added here.
-            Camera.main.RemoveAllCommandBuffers();
+            Camera.main.RemoveCommandBuffer(CameraEvent.BeforeImageEffects, mainShadowCommandBuffer);
         }
 
         if (mainShadowCommandBuffer != null)
@@ -284,7 +284,10 @@ public class ShadowGenerator : MonoBehaviour
             }
         }
         RenderCacheList.Clear();
-        renderObject.Clear();
+        for (int i = 0; i < DefaultRenderObj.Count; ++i)
+        {
+            renderObject.Remove(DefaultRenderObj[i]);
+        }
     }
     private void CopyCamera()
     {
@@ -340,6 +343,8 @@ public class ShadowGenerator : MonoBehaviour
             mainShadowCommandBuffer = new CommandBuffer();
             mainShadowCommandBuffer.name = "MainShadow";
             mainShadowCommandBuffer.DrawRenderer(shadowQuad, shadowQuad.material);
+            // UpdateQuad keeps the quad enabled exactly while this buffer holds its draw.
+            shadowQuad.enabled = true;
             Camera.main.AddCommandBuffer(CameraEvent.BeforeImageEffects, mainShadowCommandBuffer);
         }
     }
@@ -414,9 +419,9 @@ public class ShadowGenerator : MonoBehaviour
         if (renderers != null && renderers.Length > 0)
         {
             var opacityPro = "_Opacity";
-            if (renderers[0].material.HasProperty(opacityPro))
+            if (renderers[0].sharedMaterial.HasProperty(opacityPro))
             {
-                return renderers[0].material.GetFloat(opacityPro);
+                return renderers[0].sharedMaterial.GetFloat(opacityPro);
             }
             return 1.0f;
         }
@@ -508,8 +513,8 @@ public class ShadowGenerator : MonoBehaviour
     }
     /// <summary>
     /// Reuses a cached entry when one exists. Only the entry's material carries over, and its body
-    /// and renderers are refreshed from the child named "body". A missing body leaves the old body
-    /// and renderers on a reused entry.
+    /// and renderers are refreshed from the child named "body". Without that child, the entry has
+    /// no body and casts no shadow.
     /// </summary>
     private RenderObject GenerateRenderObj(GameObject obj)
     {
@@ -526,6 +531,8 @@ public class ShadowGenerator : MonoBehaviour
             var first = RenderCacheList.First;
             RenderCacheList.RemoveFirst();
             first.Value.obj = obj;
+            first.Value.body = null;
+            first.Value.bodyRenderer = null;
 
             rb = first.Value;
         }
@@ -552,13 +559,13 @@ public class ShadowGenerator : MonoBehaviour
                 if (r.gameObject.layer != noShadowLayer)
                 {
                     bodyTmpRenderList.Add(r);
-                    if (r.material.HasProperty("_DirectionScaleX"))
+                    if (r.sharedMaterial.HasProperty("_DirectionScaleX"))
                     {
-                        shadowDirScaleX = r.material.GetFloat("_DirectionScaleX");
+                        shadowDirScaleX = r.sharedMaterial.GetFloat("_DirectionScaleX");
                     }
-                    if (r.material.HasProperty("_DirectionScaleZ"))
+                    if (r.sharedMaterial.HasProperty("_DirectionScaleZ"))
                     {
-                        shadowDirScaleZ = r.material.GetFloat("_DirectionScaleZ");
+                        shadowDirScaleZ = r.sharedMaterial.GetFloat("_DirectionScaleZ");
                     }
 
                 }
@@ -656,6 +663,7 @@ public class ShadowGenerator : MonoBehaviour
     }
     private void Start()
     {
+        started = true;
         noShadowLayer = LayerMask.NameToLayer("NoShadow");
         CopyCamera();
         if (DefaultRenderObj.Count > 0)
@@ -687,6 +695,15 @@ public class ShadowGenerator : MonoBehaviour
             }
             CalculateLightScale();
             UpdateQuad();
+        }
+    }
+
+    void OnEnable()
+    {
+        // Clear released what Start set up, so a re-enabled generator sets it up again.
+        if (started)
+        {
+            Start();
         }
     }
 

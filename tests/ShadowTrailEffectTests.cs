@@ -105,6 +105,12 @@ public class ShadowTrailEffectTests : SceneTest
         Assert.Empty(RenderTexture.Temporaries);
         Assert.True(draw.material == null);
         Assert.Empty(ShadowGenerator.renderObject);
+
+        hero.transform.position = new Vector3(2, 1, 3);
+        gen.enabled = true;
+        EngineLoop.RunFrame(Dt);
+        Assert.True(quad.enabled);
+        Assert.Single(Camera.main.GetCommandBuffers(CameraEvent.BeforeImageEffects).Single().DrawRendererCalls);
     }
 
     [Fact]
@@ -130,6 +136,27 @@ public class ShadowTrailEffectTests : SceneTest
         ShadowGenerator.RemoveRenderObject(near);
         EngineLoop.RunFrame(Dt);
         Assert.Equal(4, gen.shadowMesh.mesh.vertexCount);
+    }
+
+    [Fact]
+    public void ShadowGeneratorStartsAgainWhenReEnabledAndLeavesWhatOthersOwn()
+    {
+        var gen = Generator(out var shadowCam, out var quad);
+        var other = new UnityEngine.Rendering.CommandBuffer();
+        Camera.main.AddCommandBuffer(CameraEvent.AfterEverything, other);
+        var hero = Hero(new Vector3(2, 1, 3));
+        ShadowGenerator.AddRenderObject(hero);
+        EngineLoop.RunFrame(Dt);
+        gen.enabled = false;
+        Assert.Same(other, Camera.main.GetCommandBuffers(CameraEvent.AfterEverything).Single());
+        Assert.Contains(hero, ShadowGenerator.renderObject);
+
+        gen.enabled = true;
+        EngineLoop.RunFrame(Dt);
+        Assert.True(shadowCam.targetTexture != null);
+        Assert.Same(shadowCam.targetTexture, quad.material.GetTexture("_MainTex"));
+        Assert.Same(quad, Camera.main.GetCommandBuffers(CameraEvent.BeforeImageEffects).Single().DrawRendererCalls.Single().renderer);
+        Assert.Single(shadowCam.GetCommandBuffers(CameraEvent.BeforeImageEffects).Single().DrawRendererCalls);
     }
 
     static ShadowContainer Container()
@@ -214,6 +241,19 @@ public class ShadowTrailEffectTests : SceneTest
         var t2 = argb.textureOrginal;
         Assert.Equal((750, 450, RenderTextureFormat.ARGBHalf), (t1.width, t1.height, t1.format));
         Assert.Equal(RenderTextureFormat.ARGB32, t2.format);
+    }
+
+    [Fact]
+    public void ShadowContainerTakesAGoodTextureAgainWhenReEnabled()
+    {
+        var c = Container();
+        EngineLoop.RunFrame(Dt);
+        c.enabled = false;
+        c.enabled = true;
+        EngineLoop.RunFrame(Dt);
+        var tex = c.shadowCamera.targetTexture;
+        Assert.True(tex != null);
+        Assert.Same(tex, c.renderer.sharedMaterial.mainTexture);
     }
 
     static WeaponTrail Trail(out Transform sword, Transform parent = null)
@@ -357,6 +397,7 @@ public class ShadowTrailEffectTests : SceneTest
         Near(new Vector3(4, 3, 0), bind.transform.position);
         Assert.False(bind.isEnd);
         EngineLoop.RunFrame(0.125f);
+        Assert.True(bind.isEnd);
         hand.position = Vector3.zero;
         EngineLoop.RunFrame(0.125f);
         Near(new Vector3(4, 3, 0), bind.transform.position);
@@ -364,7 +405,7 @@ public class ShadowTrailEffectTests : SceneTest
         ps.Stop();
         play.Play("attack");
         EngineLoop.RunFrames(2, 0.125f);
-        Assert.True(ps.isPlaying);
+        Assert.True(ps.isPlaying && !bind.isEnd);
         Near(Vector3.up, bind.transform.position);
     }
 
@@ -389,6 +430,7 @@ public class ShadowTrailEffectTests : SceneTest
         bind.Stop();
         bind.Refesh();
         Assert.False(ps.isPlaying || anim.isPlaying);
+        Assert.True(bind.isEnd);
 
         bind.SetColor(Color.red);
         Assert.Equal(Color.red, ps.GetComponent<ParticleSystemRenderer>().material.color);

@@ -43,8 +43,9 @@ namespace CyneTra
         {
             get
             {
-                // The effect counts as finished only once its duration timer has been started.
-                return m_duration.isRunning && m_duration.isEnd;
+                // The effect counts as finished once it completed or was stopped, or once its
+                // started duration timer has run out.
+                return m_isComplete || (m_duration.isRunning && m_duration.isEnd);
             }
         }
 

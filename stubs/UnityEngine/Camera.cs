@@ -141,6 +141,12 @@ namespace UnityEngine
             m_CommandBuffers.Add(new KeyValuePair<CameraEvent, CommandBuffer>(evt, buffer));
         }
 
+        /// <summary>Removes every occurrence of the buffer at that event; other buffers stay.</summary>
+        public void RemoveCommandBuffer(CameraEvent evt, CommandBuffer buffer)
+        {
+            m_CommandBuffers.RemoveAll(p => p.Key == evt && p.Value == buffer);
+        }
+
         public void RemoveAllCommandBuffers() { m_CommandBuffers.Clear(); }
 
         public CommandBuffer[] GetCommandBuffers(CameraEvent evt)

@@ -224,8 +224,9 @@ namespace UnityEngine
     public sealed class RenderTexture : Texture
     {
         static readonly List<RenderTexture> s_Temporaries = new List<RenderTexture>();
+        static readonly List<RenderTexture> s_Released = new List<RenderTexture>();
 
-        static RenderTexture() { EngineLoop.Resetting += () => s_Temporaries.Clear(); }
+        static RenderTexture() { EngineLoop.Resetting += () => { s_Temporaries.Clear(); s_Released.Clear(); }; }
 
         public RenderTexture(int width, int height, int depth, RenderTextureFormat format = RenderTextureFormat.Default)
         {
@@ -240,14 +241,21 @@ namespace UnityEngine
         /// <summary>Host side: the temporary textures handed out and not yet released.</summary>
         public static IReadOnlyList<RenderTexture> Temporaries { get { return s_Temporaries; } }
 
+        /// <summary>A released temporary of the same size, depth and format when the pool holds one, else a new one.</summary>
         public static RenderTexture GetTemporary(int width, int height, int depthBuffer = 0, RenderTextureFormat format = RenderTextureFormat.Default,
             RenderTextureReadWrite readWrite = RenderTextureReadWrite.Default, int antiAliasing = 1)
         {
-            var rt = new RenderTexture(width, height, depthBuffer, format);
+            var rt = s_Released.FirstOrDefault(t => t.width == width && t.height == height && t.depth == depthBuffer && t.format == format);
+            if (ReferenceEquals(rt, null)) rt = new RenderTexture(width, height, depthBuffer, format);
+            s_Released.Remove(rt);
             s_Temporaries.Add(rt);
             return rt;
         }
 
-        public static void ReleaseTemporary(RenderTexture temp) { s_Temporaries.Remove(temp); }
+        /// <summary>Puts the texture back in the pool, from which GetTemporary hands it out again.</summary>
+        public static void ReleaseTemporary(RenderTexture temp)
+        {
+            if (s_Temporaries.Remove(temp)) s_Released.Add(temp);
+        }
     }
 }

@@ -79,6 +79,8 @@ namespace Plugins.MobaEditor.Scripts.Effect
                 if (m_mesh != null)
                 {
                     m_mesh.Clear();
+                    // The instance that .mesh made in Awake is this trail's own to destroy.
+                    Destroy(m_mesh);
                 }
                 m_baseSectionL?.Clear();
                 m_smoothedSectionL?.Clear();
