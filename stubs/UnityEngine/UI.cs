@@ -173,7 +173,8 @@ namespace UnityEngine.UI
             var vh = new VertexHelper();
             var r = rectTransform.rect;
             if (r.width >= 0f && r.height >= 0f) OnPopulateMesh(vh);
-            // Every mesh effect on the object, enabled or not: each checks IsActive() itself.
+            // Every mesh effect on the object, enabled or not, as Unity does; an effect that is to
+            // skip while disabled checks IsActive() itself.
             foreach (var effect in GetComponents<BaseMeshEffect>()) effect.ModifyMesh(vh);
             vh.CopyTo(m_BuiltVertices, m_BuiltIndices);
             RebuildCount++;
