@@ -5,7 +5,7 @@ namespace Assets.Target.Common.Controllers.UI.AdvancedButtonMode
 {
     /// <summary>
     /// Floating joystick: the base jumps to the touch point on press, and OnDrag (in
-    /// FollowJoystick.2.cs) pulls it along after the finger.
+    /// FollowJoystick.Drag.cs) pulls it along after the finger.
     /// </summary>
     public partial class FollowJoystick : ModeBase
     {
