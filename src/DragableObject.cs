@@ -20,6 +20,6 @@ public class DragableObject : MonoBehaviour, IDragHandler, IPointerDownHandler, 
 
 	public void OnPointerUp(PointerEventData eventData)
 	{
-		transform.localScale = new Vector3(1,1,1);
+		transform.localScale = Vector3.one;
 	}
 }

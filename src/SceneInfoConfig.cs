@@ -74,14 +74,14 @@ public class SceneInfoConfig : MonoBehaviour
 					// keeps its height and uses size 10.
 					position.y = 16;
 					Camera.main.transform.position = position;
-					Camera.main.transform.forward = new Vector3(0, -1, 0);
+					Camera.main.transform.forward = Vector3.down;
 					break;
 				}
 			case CameraType.Ortho:
 				{
 					Camera.main.orthographic = true;
 					Camera.main.orthographicSize = 10;
-					Camera.main.transform.forward = new Vector3(0, -1, 0);
+					Camera.main.transform.forward = Vector3.down;
 					break;
 				}
 			default:

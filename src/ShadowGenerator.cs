@@ -722,7 +722,7 @@ public class ShadowGenerator : MonoBehaviour
     /// </summary>
     void OnDrawGizmos()
     {
-        Gizmos.color = new Color(1.0f, 0.0f, 0.0f, 1.0f);
+        Gizmos.color = Color.red;
 
         float width = maxRenderHorizontalRange.y - maxRenderHorizontalRange.x;
         float offsetX = maxRenderHorizontalRange.x + width * 0.5f;

@@ -15,7 +15,7 @@ namespace Assets.Plugins.MobaEditor.Scripts.GizmosHelper
         /// </summary>
         private void OnDrawGizmos()
         {
-            Gizmos.color = new Color(1, 0, 0, 1);
+            Gizmos.color = Color.red;
             Gizmos.DrawLine(transform.position, transform.position + transform.forward);
         }
     }
