@@ -74,8 +74,7 @@ namespace UT_Utility
 			animator = gameObject.GetComponentInChildren<Animator>(true);
 			if(animator!=null && animator.runtimeAnimatorController!=null)
 			{
-				var m_parArray = animator.runtimeAnimatorController.animationClips;
-				foreach (var item in m_parArray)
+				foreach (var item in animator.runtimeAnimatorController.animationClips)
 				{						
 					var k = item.name;
 					

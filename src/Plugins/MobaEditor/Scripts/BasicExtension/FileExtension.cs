@@ -75,8 +75,7 @@ namespace Plugins.MobaEditor.Scripts.BasicExtension
             {
                 return null;
             }
-            string suffix = path.Substring(i);
-            return suffix;
+            return path.Substring(i);
         }
 
 

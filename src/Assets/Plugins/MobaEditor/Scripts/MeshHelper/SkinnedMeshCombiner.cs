@@ -241,9 +241,7 @@ namespace Assets.Plugins.MobaEditor.Scripts.MeshHelper
             var material = Object.Instantiate(originMaterial);
             material.name = COMBINED_MATERIAL_NAME;
             material.mainTexture = texture;
-            var ret = new CombineResult(mesh, material, this.mBones.ToArray());
-
-            return ret;
+            return new CombineResult(mesh, material, this.mBones.ToArray());
         }
         private CombineResult Combine(Transform target, Transform boneRoot)
         {
@@ -251,8 +249,7 @@ namespace Assets.Plugins.MobaEditor.Scripts.MeshHelper
             this.ProcessBones();
             this.ProcessTextures();
             this.ProcessCombineInstances(target);
-            var result = this.CombineMeshAndTexture();
-            return result;
+            return this.CombineMeshAndTexture();
         }
 
         public class CombineResult
@@ -355,8 +352,7 @@ namespace Assets.Plugins.MobaEditor.Scripts.MeshHelper
                 this.AddSkinedMeshRender(smr);
             }
 
-            var cr = this.Combine(combineSource, boneRoot);
-            return cr;
+            return this.Combine(combineSource, boneRoot);
         }
 
         /// <summary>

@@ -56,7 +56,7 @@ namespace Plugins.MobaEditor.Scripts.UIExtensions.Effect
             mItemPool = new List<RectTransform>();
             for (int i = 0; i < Precount; ++i)
             {
-                var item = Instantiate(ResourceItem) as RectTransform;
+                var item = Instantiate(ResourceItem);
                 mItemPool.Add(item);
                 item.SetParent(transform, false);
                 item.position = sOriginPoint;
@@ -116,9 +116,7 @@ namespace Plugins.MobaEditor.Scripts.UIExtensions.Effect
             // The seed mixes the low and high 32 bits of the tick count, so two calls within the
             // same tick get the same seed and the same value.
             var ran = new System.Random(((int)(tick & 0xffffffffL) | (int)(tick >> 32)));
-            var result = (float)(ran.NextDouble() * (maxValue - minValue) + minValue);
-
-            return result;
+            return (float)(ran.NextDouble() * (maxValue - minValue) + minValue);
         }
 
         /// <summary>
@@ -357,8 +355,7 @@ namespace Plugins.MobaEditor.Scripts.UIExtensions.Effect
             double arc = Mathf.Deg2Rad * degrees;
             float x = (float)(origin.x + Math.Sin(arc) * radius);
             float y = (float)(origin.y + Math.Cos(arc) * radius);
-            var resultPoint = new Vector2(x, y);
-            return resultPoint;
+            return new Vector2(x, y);
         }
     }
 }

@@ -202,10 +202,8 @@ namespace Assets.Target.Common.Controllers.UI.AdvancedButtonMode
             if (lDistance >= RangeRadius)
             {
                 // 浮动到手指位置
-                Vector2 lFingerPosition = screenPosition2UIPosition(eventData.position);
-
                 // 新的USUI 位置
-                mPointerDownUiPosition = Vector2.Lerp(mPointerDownUiPosition, lFingerPosition, (lDistance - RangeRadius) / lDistance);
+                mPointerDownUiPosition = Vector2.Lerp(mPointerDownUiPosition, fingerPosition, (lDistance - RangeRadius) / lDistance);
 
                 // 背景动到点下去的地方
                 BgEnableRT.anchoredPosition = mPointerDownUiPosition;

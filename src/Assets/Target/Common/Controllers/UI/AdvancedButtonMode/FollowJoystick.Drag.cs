@@ -60,11 +60,10 @@ namespace Assets.Target.Common.Controllers.UI.AdvancedButtonMode
             if (distance >= RangeRadius)
             {
                 //改变起点
-                var fingerUIPoint = screenPosition2UIPosition(eventData.position);
                 // Moves the origin toward the finger by the overshoot. Example: RangeRadius 100
                 // and finger 130 away give t = 30/130, so the origin moves 30 units and ends
                 // exactly 100 from the finger.
-                mPointerDownUiPosition = Vector2.Lerp(mPointerDownUiPosition, fingerUIPoint, (distance - RangeRadius) / distance);
+                mPointerDownUiPosition = Vector2.Lerp(mPointerDownUiPosition, uiPosition, (distance - RangeRadius) / distance);
                 BgEnableRT.anchoredPosition = mPointerDownUiPosition;
                 BgPointRT.anchoredPosition = mPointerDownUiPosition;
             }

@@ -40,10 +40,8 @@ namespace Assets.Target.Common.Controllers.UI.AdvancedButtonMode
 
         protected Vector2 screenPosition2UIPosition(Vector2 screenPosition)
         {
-            var parentRT = ParentRT;
-            var canvasCamera = Canvas.worldCamera;
             Vector2 uiPosition;
-            RectTransformUtility.ScreenPointToLocalPointInRectangle(parentRT, screenPosition, canvasCamera, out uiPosition);
+            RectTransformUtility.ScreenPointToLocalPointInRectangle(ParentRT, screenPosition, Canvas.worldCamera, out uiPosition);
             return uiPosition;
         }
 
