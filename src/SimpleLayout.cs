@@ -85,14 +85,14 @@ public class SimpleLayout : UIBehaviour
                 firstPosition.x = axis.x * cellHalfSize.x;
                 firstPosition.y += (axis.y * (UnitSize.y + Space.y));
             }
-            var X = firstPosition + offset;
+            var position = firstPosition + offset;
             if (OnLayoutPositionModify != null)
             {
                 // Receives the child index and the position with the offset already applied, and
                 // returns the position to use.
-                X = OnLayoutPositionModify(i, X);
+                position = OnLayoutPositionModify(i, position);
             }
-            element.anchoredPosition = X;
+            element.anchoredPosition = position;
             firstPosition.x += (axis.x * (UnitSize.x + Space.x));
         }
         dirty = false;
@@ -104,14 +104,14 @@ public class SimpleLayout : UIBehaviour
         // Rows round up: 7 children with fixedColumn 3 give 3 rows.
         int rowCount = fixedColumn > 0 ? Mathf.CeilToInt(childCount / (float)fixedColumn) : 1;
         Vector2 centerPoint = getCenterPoint();
-        var Left_Down = new Vector2(-axis.x * centerPoint.x, -axis.y * centerPoint.y);
+        var centerShift = new Vector2(-axis.x * centerPoint.x, -axis.y * centerPoint.y);
         // With fixedColumn set, the width assumes full rows even when fewer children exist.
-        var SpaceCompensation = new Vector2((columnCount - 1) * (Left_Down.x * Space.x),
-                                             (rowCount - 1) * (Left_Down.y * Space.y));
+        var SpaceCompensation = new Vector2((columnCount - 1) * (centerShift.x * Space.x),
+                                             (rowCount - 1) * (centerShift.y * Space.y));
         // Shifts by the centre fraction of the whole grid: 3 columns, width 100, space 10,
         // Horizontal gives -150 - 10 = -160, so centres run -110, 0, 110.
-        var X = new Vector2(columnCount * (Left_Down.x * UnitSize.x), rowCount * (Left_Down.y * UnitSize.y));
-        return X + SpaceCompensation + Offset;
+        var unitOffset = new Vector2(columnCount * (centerShift.x * UnitSize.x), rowCount * (centerShift.y * UnitSize.y));
+        return unitOffset + SpaceCompensation + Offset;
     }
 
     public Vector2 getLayoutDirection()

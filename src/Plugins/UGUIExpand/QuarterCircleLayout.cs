@@ -52,9 +52,9 @@ namespace Plugins.UGUIExpand
 
             // Half the angle one child occupies, margin included: atan(25 * 1.05 / 110) is about
             // 0.234 rad.
-            var Asin = Mathf.Atan2(childMaxRadius * (1 + childMargin), mLayoutRadius);
+            var halfChildRadAngle = Mathf.Atan2(childMaxRadius * (1 + childMargin), mLayoutRadius);
 
-            childRadAngle = Asin * 2;
+            childRadAngle = halfChildRadAngle * 2;
             // Truncates, so 120 degrees (2.094 rad) over 0.469 rad fits 4 children; a span
             // narrower than one child gives 0.
             childMaxCount = (int)(mLayoutRadAngles / childRadAngle);
@@ -83,33 +83,33 @@ namespace Plugins.UGUIExpand
                 // Half-width that fits the reduced angle: 6 children over 120 degrees gives 20
                 // each, 110 * tan(10) is about 19.4, / 1.05 = 18.5, / 25 gives a scale of about
                 // 0.74.
-                var ALength = mLayoutRadius * Mathf.Tan((childRadAngle) / 2.0f);
+                var halfChildWidth = mLayoutRadius * Mathf.Tan((childRadAngle) / 2.0f);
 
-                var AndMagrin = ALength / (1 + childMargin);
-                childScale = AndMagrin / childMaxRadius;
+                var childRadius = halfChildWidth / (1 + childMargin);
+                childScale = childRadius / childMaxRadius;
             }
 
-            float mCoordinate = 0;
+            float radAngle = 0;
             var rt = gameObject.transform as RectTransform;
             // Children follow hierarchy order, the first at the start angle; both branches rotate
             // the same way and differ only in the step's sign.
             foreach (RectTransform tChild in rt)
             {
-                var Cos = Mathf.Cos(mCoordinate);
-                var Sin = Mathf.Sin(mCoordinate);
+                var Cos = Mathf.Cos(radAngle);
+                var Sin = Mathf.Sin(radAngle);
 
                 var position = new Vector2();
                 if (mLayoutReverseWiseDirection == 1)
                 {
                     position.x = (mStartPosition.x * Cos) - (mStartPosition.y * Sin);
                     position.y = (mStartPosition.x * Sin) + (mStartPosition.y * Cos);
-                    mCoordinate -= childRadAngle;
+                    radAngle -= childRadAngle;
                 }
                 else
                 {
                     position.x = (mStartPosition.x * Cos) - (mStartPosition.y * Sin);
                     position.y = (mStartPosition.x * Sin) + (mStartPosition.y * Cos);
-                    mCoordinate += childRadAngle;
+                    radAngle += childRadAngle;
                 }
 
                 tChild.anchoredPosition = position;
