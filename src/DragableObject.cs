@@ -7,9 +7,9 @@ public class DragableObject : MonoBehaviour, IDragHandler, IPointerDownHandler, 
 	{
 		// Only y follows the pointer: Input.mousePosition taken into the parent's space (on an
 		// overlay canvas a screen point is a world point); x and z keep their local values.
-		Vector3 screenPosition = transform.localPosition;
-		screenPosition.y = transform.parent.InverseTransformPoint(Input.mousePosition).y;
-		transform.localPosition = screenPosition;
+		Vector3 localPosition = transform.localPosition;
+		localPosition.y = transform.parent.InverseTransformPoint(Input.mousePosition).y;
+		transform.localPosition = localPosition;
 	}
 
 	public void OnPointerDown(PointerEventData eventData)

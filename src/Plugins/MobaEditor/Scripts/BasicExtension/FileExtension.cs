@@ -139,16 +139,16 @@ namespace Plugins.MobaEditor.Scripts.BasicExtension
                 FileSystemInfo[] fileinfo = dir.GetFileSystemInfos();       //返回目录中所有文件和子目录
                 // Only the contents are removed; the folder itself is kept. A folder that does not
                 // exist is ignored.
-                foreach (FileSystemInfo i in fileinfo)
+                foreach (FileSystemInfo info in fileinfo)
                 {
-                    if (i is DirectoryInfo)                                 //判断是否文件夹
+                    if (info is DirectoryInfo)                              //判断是否文件夹
                     {
-                        DirectoryInfo subdir = new DirectoryInfo(i.FullName);
+                        DirectoryInfo subdir = new DirectoryInfo(info.FullName);
                         subdir.Delete(true);                                //删除子目录和文件
                     }
                     else
                     {
-                        File.Delete(i.FullName);                            //删除指定文件
+                        File.Delete(info.FullName);                         //删除指定文件
                     }
                 }
             }
@@ -170,22 +170,22 @@ namespace Plugins.MobaEditor.Scripts.BasicExtension
             string[] folders = Directory.GetDirectories(srcFolder);
             foreach (string folder in folders)
             {
-                string file = folder.Replace('\\', '/');
-                string folderName = file.Substring(file.LastIndexOf('/') + 1);
+                string folderPath = folder.Replace('\\', '/');
+                string folderName = folderPath.Substring(folderPath.LastIndexOf('/') + 1);
                 
-                bool nextFolder = true;
+                bool included = true;
                 foreach (string excludeFolder in excludeFolders)
                 {
                     if (excludeFolder == folderName)
                     {
-                        nextFolder = false;
+                        included = false;
                         break;
                     }
                 }
 
-                if (nextFolder)
+                if (included)
                 {
-                    CopyFolder(file + '/', dstFolder + folderName + '/', excludeFolders);
+                    CopyFolder(folderPath + '/', dstFolder + folderName + '/', excludeFolders);
                 }
             }
 

@@ -157,7 +157,7 @@ namespace Plugins.MobaEditor.Scripts.Effect
                 return;
             }
 
-            var findLayer = -1;
+            var foundIndex = -1;
 
             for (var i = 0; i < m_EmitClipNameL.Count; i++)
             {
@@ -170,11 +170,11 @@ namespace Plugins.MobaEditor.Scripts.Effect
                 {
                     if (clipInfo.clip.name == name)
                     {
-                        findLayer = i;
+                        foundIndex = i;
                         break;
                     }
                 }
-                if (findLayer >= 0)
+                if (foundIndex >= 0)
                 {
                     break;
                 }
@@ -183,13 +183,13 @@ namespace Plugins.MobaEditor.Scripts.Effect
             // Reset every frame, so with binding on, emitting only lasts while a listed clip is
             // inside its window. With binding off, the inspector value stands.
             m_IsEmit = false;
-            if (findLayer >= 0)
+            if (foundIndex >= 0)
             {
-                var layer = m_EmitClipLayerL[findLayer];
+                var layer = m_EmitClipLayerL[foundIndex];
                 var asi = m_CurrentAnimator.GetCurrentAnimatorStateInfo(layer);
                 var curNTime = asi.normalizedTime;
-                var emitStartNTime = m_emitStartNTL[findLayer];
-                var emitEndNTime = m_emitEndNTL[findLayer];
+                var emitStartNTime = m_emitStartNTL[foundIndex];
+                var emitEndNTime = m_emitEndNTL[foundIndex];
                 // normalizedTime is compared unwrapped. Once a looping state passes 1, it no
                 // longer falls inside windows that lie within 0–1.
                 if (curNTime >= emitStartNTime && curNTime <= emitEndNTime)

@@ -465,7 +465,7 @@ namespace Plugins.MobaEditor.Scripts.Scene
 			} );
 		}
 
-		private bool CheckPlayerOperation( bool isLeftOrRight )
+		private bool CheckPlayerOperation( bool isLeft )
 		{
 			// A swipe is press-to-release; a release with no press inside this stage is measured
 			// from the last stored press position.
@@ -481,7 +481,7 @@ namespace Plugins.MobaEditor.Scripts.Scene
 				// fails this test.
 				if( Mathf.Abs( _direction.x ) > Mathf.Abs( _direction.y ) )
 				{
-					if( isLeftOrRight )
+					if( isLeft )
 					{
 						if( _direction.x < 0.0f )
 						{

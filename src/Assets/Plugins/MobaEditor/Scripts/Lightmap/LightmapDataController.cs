@@ -65,17 +65,17 @@ namespace Assets.Plugins.MobaEditor.Scripts.Lightmap
             // Inactive children are included, and their order must match the saved list. Example:
             // 5 renderers and 4 entries fails with lightmaps already swapped and the renderers
             // unchanged.
-            var arr = this.GetComponentsInChildren<Renderer>(true);
-            if (arr.Length != this.m_LightmapSettingDataList.Count)
+            var renderers = this.GetComponentsInChildren<Renderer>(true);
+            if (renderers.Length != this.m_LightmapSettingDataList.Count)
             {
-                Debug.LogError(string.Format("Renderer渲染器数量<color=red>({0})</color>与lightmap信息数量<color=red>({1})</color>不匹配，无法显示", arr.Length, this.m_LightmapSettingDataList.Count));
+                Debug.LogError(string.Format("Renderer渲染器数量<color=red>({0})</color>与lightmap信息数量<color=red>({1})</color>不匹配，无法显示", renderers.Length, this.m_LightmapSettingDataList.Count));
                 return;
             }
 
-            for (int i = 0; i < arr.Length; i++)
+            for (int i = 0; i < renderers.Length; i++)
             {
-                arr[i].lightmapIndex = this.m_LightmapSettingDataList[i].LightmapIndex;
-                arr[i].lightmapScaleOffset = this.m_LightmapSettingDataList[i].LightmapOffsetScale;
+                renderers[i].lightmapIndex = this.m_LightmapSettingDataList[i].LightmapIndex;
+                renderers[i].lightmapScaleOffset = this.m_LightmapSettingDataList[i].LightmapOffsetScale;
             }
 
             m_lightmapLoaded = true;

@@ -85,8 +85,8 @@ namespace Assets.Plugins.MobaEditor.Scripts.MeshHelper
             if (whetherCreateNewStream)
             {
                 this.mCategoryStreamMapping.Remove(category);
-                var folder = Path.Combine(this.ensureGetSyncLoggerFileRoot(), category.ToString());
-                ret = new StreamWriter(folder, true);
+                var file = Path.Combine(this.ensureGetSyncLoggerFileRoot(), category.ToString());
+                ret = new StreamWriter(file, true);
                 // Each line reaches the file as soon as it is written, without waiting for Reset
                 // to close the writer.
                 ret.AutoFlush = true;
