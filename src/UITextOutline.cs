@@ -45,22 +45,22 @@ public class UITextOutline : BaseMeshEffect
 
 			Vector2 uv01;
 			Vector2 uv12;
-			Vector2 abc01;
-			Vector2 abc12;
+			Vector2 edge01;
+			Vector2 edge12;
 
 			// Whichever edge is more horizontal becomes the x edge, so uv01 tracks UV change along
 			// x and uv12 along y whatever the vertex order.
 			if (Mathf.Abs(Vector2.Dot(v01, Vector2.right)) > Mathf.Abs(Vector2.Dot(v12, Vector2.right)))
 			{
-				abc01 = (p1 - p0);
-				abc12 = (p2 - p1);
+				edge01 = (p1 - p0);
+				edge12 = (p2 - p1);
 				uv01 = (v2.uv0 - v1.uv0);
 				uv12 = (v3.uv0 - v2.uv0);
 			}
 			else
 			{
-				abc01 = (p2 - p1);
-				abc12 = (p1 - p0);
+				edge01 = (p2 - p1);
+				edge12 = (p1 - p0);
 				uv01 = (v3.uv0 - v2.uv0);
 				uv12 = (v2.uv0 - v1.uv0);
 			}
@@ -81,8 +81,8 @@ public class UITextOutline : BaseMeshEffect
 
 			Vector2 center = (pMin + pMax) * 0.5f;
 
-			float A = abc01.magnitude;
-			float B = abc12.magnitude;
+			float A = edge01.magnitude;
+			float B = edge12.magnitude;
 
 			for (int j = 0; j < 3; j++)
 			{
@@ -95,8 +95,8 @@ public class UITextOutline : BaseMeshEffect
 				float a = v.position.x > center.x ? m_size : -m_size;
 				float b = v.position.y > center.y ? m_size : -m_size;
 
-				float a0 = Vector2.Dot(abc01, Vector2.right) > 0 ? 1 : -1;
-				float b0 = Vector2.Dot(abc12, Vector2.up) > 0 ? 1 : -1;
+				float a0 = Vector2.Dot(edge01, Vector2.right) > 0 ? 1 : -1;
+				float b0 = Vector2.Dot(edge12, Vector2.up) > 0 ? 1 : -1;
 
 				pos.x += a;
 				pos.y += b;
