@@ -193,7 +193,7 @@ namespace Tests
             b.IsEnable = false;
             Assert.False(b.IsEnable || On(b.DragInsideRT));
             var p = Pointer(60, 0);
-            b.OnPointerDown(p); b.OnBeginDrag(p); Drag(p, 60, 0); b.OnPointerClick(p);
+            b.OnPointerDown(p); b.OnBeginDrag(p); Drag(p, 60, 0); b.OnPointerClick(p); b.OnPointerUp(p);
             Expect();
 
             b.IsEnable = true;

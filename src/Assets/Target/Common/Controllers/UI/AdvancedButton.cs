@@ -460,7 +460,7 @@ namespace Assets.Target.Common.Controllers.UI
         }
         public void OnPointerUp(PointerEventData eventData)
         {
-            if (!checkLimit(eventData, true))
+            if (!checkLimit(eventData, mIsPress))
                 return;
 
             // 业务响应
